@@ -1,0 +1,35 @@
+using System;
+
+namespace MitaRel.Common.Helpers
+{
+    public static class TsParsingHelpers
+    {
+        /// <summary>
+        /// Only values that exactly match a declared member succeed, so combined flag values that
+        /// have no member of their own return false and leave retVal at its default.
+        /// </summary>
+        public static bool TryParseEnum<TEnum>(int enumValue, out TEnum retVal)
+        {
+            retVal = default(TEnum);
+
+            bool isDefined = Enum.IsDefined(typeof(TEnum), enumValue);
+            if (isDefined)
+            {
+                retVal = (TEnum)Enum.ToObject(typeof(TEnum), enumValue);
+            }
+            return isDefined;
+        }
+
+        public static TEnum ParseEnum<TEnum>(int enumValue)
+        {
+            TEnum retVal;
+            if (!TryParseEnum<TEnum>(enumValue, out retVal))
+            {
+                // The message carries both the rejected number and the enum type, so callers can
+                // tell which mapping failed.
+                throw new ArgumentException(string.Format("Could not parse value {0} into enum of type {1}", enumValue, typeof(TEnum)));
+            }
+            return retVal;
+        }
+    }
+}
