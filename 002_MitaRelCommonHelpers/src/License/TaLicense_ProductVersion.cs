@@ -36,24 +36,24 @@ namespace MitaRel.Common.Helpers.License
                 return;
             }
 
-            // Each lower level is only checked while the level above it is within the limit. So
-            // with license 2.1.5, version 1.9.9 passes on Minor, because the lower limits still
-            // apply even when the major is smaller.
+            // The levels are compared in order: a lower level is only checked while every level
+            // above it is equal. So with license 2.1.5, version 1.9.9 passes on Major, and 2.1.9
+            // fails on Maintenance (the version's Build part).
             if (version.Major <= Major)
             {
-                if (Minor == null)
+                if (Minor == null || version.Major < Major)
                 {
                     return;
                 }
 
                 if (version.Minor <= Minor)
                 {
-                    if (Maintenance == null)
+                    if (Maintenance == null || version.Minor < Minor)
                     {
                         return;
                     }
 
-                    if (version.Revision <= Maintenance)
+                    if (version.Build <= Maintenance)
                     {
                         return;
                     }
@@ -102,10 +102,10 @@ namespace MitaRel.Common.Helpers.License
                 return retVal.ToString();
             }
             // Parts beyond the third are parsed and then ignored. A part that is not a number
-            // makes int.Parse throw. Fields missing from the value keep their earlier values
-            // rather than being cleared.
+            // makes int.Parse throw. Fields missing from the value are cleared.
             set
             {
+                Major = Minor = Maintenance = null;
                 var stringParts = new List<int>();
                 if (!string.IsNullOrEmpty(value))
                 {

@@ -96,9 +96,9 @@ namespace MitaRel.Common.Helpers.Packet
 
         protected uint GetAllignement(uint size)
         {
-            // Returns size modulo alignment, not the padding still needed; with alignment 4, a
-            // 3-byte field gives 3 and a 1-byte field gives 1.
-            var b = size % _byteAlignement;
+            // Returns the padding still needed after a field of this size; with alignment 4, a
+            // 3-byte field gives 1, a 1-byte field gives 3 and a 4-byte field gives 0.
+            var b = (_byteAlignement - size % _byteAlignement) % _byteAlignement;
             return b;
         }
 
@@ -135,20 +135,19 @@ namespace MitaRel.Common.Helpers.Packet
             if (bytes == null || bytes.Length == 0)
                 return 0;
 
-            // When no zero byte is found, the result is the array length capped by maxLength; a
-            // zero found beyond maxLength still wins.
+            // When no zero byte is found, the result is the length after startOffSet capped by
+            // maxLength; a zero beyond maxLength is not looked for.
             int terminationLen = maxLength.HasValue 
-                                    ? Math.Min(maxLength.Value, bytes.Length) 
-                                    :  bytes.Length;
+                                    ? Math.Min(maxLength.Value, bytes.Length - startOffSet) 
+                                    :  bytes.Length - startOffSet;
 
-            for (int i = startOffSet; i < bytes.Length; i++)
+            for (int i = startOffSet; i < startOffSet + terminationLen; i++)
             {
                 var b = bytes[i];
                 if (b == 0)
                 {
-                    // This is the index in the whole array, so with a non-zero startOffSet it
-                    // counts from the start of the array, not from the offset.
-                    terminationLen = i;
+                    // The length counts from startOffSet, not from the start of the array.
+                    terminationLen = i - startOffSet;
                     break;
                 }
             }
@@ -221,12 +220,7 @@ namespace MitaRel.Common.Helpers.Packet
             uint nullsToSerialize = GetAllignement(size);
             for (int i = 0; i < nullsToSerialize; i++)
             {
-                // While writing, Position normally equals Length, so this returns before adding
-                // any padding.
-                if (_stream.Position >= _stream.Length)
-                    return;
-
-
+                // Padding is always written, so ReadAlign finds it after the field.
                 _stream.WriteByte(0);
             }
         }
@@ -290,8 +284,8 @@ namespace MitaRel.Common.Helpers.Packet
 
         protected bool CanRead()
         {
-            // CanRead is false once the stream is disposed, so this reports no data after
-            // DeSerialize ends.
+            // Only valid during DeSerialize: afterwards _stream is null and this throws
+            // NullReferenceException.
             return _stream.CanRead && (_stream.Position < _stream.Length);
         }
 

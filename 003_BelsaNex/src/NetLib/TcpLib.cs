@@ -1,5 +1,6 @@
 using System;
 using System.Net.Sockets;
+using System.Text;
 
 
 namespace NetLib
@@ -33,25 +34,53 @@ namespace NetLib
         }
         #endregion
         #region Properties...
-        #endregion
         /// <summary>
-        /// Every member below throws, so constructing this class already fails.
+        /// Connect must be called before SendCommand or Close, since both use client.
         /// </summary>
+        TcpClient client;
+        NetworkStream stream;
+        byte[] buffer = new byte[1024];
+        int received = 0;
+        string ipAddress;
+        int port;
+        #endregion
         public TcpLib(string ipAddress, int port) {
-            throw new Exception("Method not implemented.");
+            this.ipAddress = ipAddress;
+            this.port = port;
         }
         #region INetworking interface implementaion...
         public override void Connect() {
-            throw new Exception("Method not implemented.");
+            try {
+                client = new TcpClient(ipAddress, port);
+                stream = client.GetStream();
+            }
+            catch (SocketException e) {
+                throw new Exception("<TcpLib.Connect> " + e.Message);
+            }
         }
         public override void Close() {
-            throw new Exception("Method not implemented.");
+            try {
+                client.Close();
+            }
+            catch (SocketException e) {
+                throw new Exception("<TcpLib.Close> " + e.Message);
+            }
         }
+        /// <summary>
+        /// Sends the command as ASCII text and reads the reply back, which GetResponse returns.
+        /// </summary>
         public override void SendCommand(string command) {
-            throw new Exception("Method not implemented.");
+            try {
+                byte[] bytes = Encoding.ASCII.GetBytes(command);
+                stream.Write(bytes, 0, bytes.Length);
+                received = stream.Read(buffer, 0, buffer.Length);
+            }
+            catch (Exception e) {
+                throw new Exception("<TcpLib.SendCommand> " + e.Message);
+            }
         }
         public override string GetResponse() {
-            throw new Exception("Method not implemented.");
+            return Encoding.ASCII.GetString(buffer, 0, received);
         }
         #endregion
     }

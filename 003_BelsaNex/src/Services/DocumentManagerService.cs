@@ -83,7 +83,7 @@ namespace BelsaNex.Services
 			// Hooked so that closing the shell can be cancelled while a document has unsaved
 			// changes.
 			_shellService.EventShellClosing += new FormClosingEventHandler(OnShellClosing);
-			_documentFactories = new Dictionary<string, IDocumentFactory>();
+			_documentFactories = new Dictionary<string, IDocumentFactory>(StringComparer.OrdinalIgnoreCase);
 			_openFileDialog = new OpenFileDialog();
 			_saveFileDialog = new SaveFileDialog();
 			UICommand<ToolStripMenuItem> newCommand = _shellService.GetUICommand(
@@ -157,7 +157,7 @@ namespace BelsaNex.Services
 		public void Register(IDocumentFactory documentFactory)
 		{
 			// Dictionary.Add throws on a repeated extension, so each extension can be registered
-			// only once.
+			// only once; extensions are compared without regard to case.
 			_documentFactories.Add(documentFactory.Extension, documentFactory);
 			// Each factory adds one "Description|*Extension" pair to the Open filter, e.g.
 			// "Config|*.cfg".
@@ -221,26 +221,27 @@ namespace BelsaNex.Services
 		/// <summary>
 		/// Saves the document to disk.
 		/// </summary>
+		/// <param name="document">The document to save.</param>
 		/// <param name="fileName">The file path to save the document to.</param>
-		/// <returns></returns>
-		bool Save(string fileName)
+		/// <returns>True when the document was saved.</returns>
+		bool Save(IDocument document, string fileName)
 		{
 			_shellService.ShowLogMessage(EventSeverityLevel.Info, string.Format(
 							"Saving [{0}]..", fileName));
-			// No path means SaveAs: the dialog filter is rebuilt for the active document's type
-			// only.
+			// No path means SaveAs: the dialog filter is rebuilt for the document's type only.
 			if (!ValidateFilePath(fileName))
 			{
-				_saveFileDialog.Filter = AppendFilter("", ActiveDocument.DocumentType);
+				_saveFileDialog.Filter = AppendFilter("", document.DocumentType);
 				if (_saveFileDialog.ShowDialog() == DialogResult.OK)
 					fileName = _saveFileDialog.FileName;
 			}
-			bool isValidPath = ValidateFilePath(fileName);
-			if (isValidPath)
+			bool saved = false;
+			if (ValidateFilePath(fileName))
 			{
 				try
 				{
-					ActiveDocument.Save(fileName);
+					document.Save(fileName);
+					saved = true;
 				}
 				catch (Exception ex)
 				{
@@ -248,11 +249,10 @@ namespace BelsaNex.Services
 									"Error [{0}] while saving file [{1}].", ex.Message, fileName));
 				}
 			}
-			// This message is logged even when the save failed or the dialog was cancelled.
-			_shellService.ShowLogMessage(EventSeverityLevel.Info, string.Format("{0} saved.", fileName));
-			// The result reflects only whether a path was available, not whether the document's
-			// Save succeeded.
-			return isValidPath;
+			// Logged and reported only when the document was really saved.
+			if (saved)
+				_shellService.ShowLogMessage(EventSeverityLevel.Info, string.Format("{0} saved.", fileName));
+			return saved;
 		}
 		#endregion
 
@@ -294,10 +294,10 @@ namespace BelsaNex.Services
 					MessageBoxIcon icon = MessageBoxIcon.Question;
 					DialogResult result =
 									  MessageBox.Show(null, text, caption, buttons, icon);
-					// Yes continues only if a path was available; No continues without saving;
+					// Yes continues only if the document was saved; No continues without saving;
 					// Cancel stops the close.
 					if (result == DialogResult.Yes)
-						cancel = Save(document.FileName);
+						cancel = Save(document, document.FileName);
 					else if (result == DialogResult.Cancel)
 						cancel = false;
 				}
@@ -395,7 +395,7 @@ namespace BelsaNex.Services
 		public void OnSave()
 		{
 			if (ActiveDocument != null)
-				Save(ActiveDocument.FileName);
+				Save(ActiveDocument, ActiveDocument.FileName);
 		}
 
 		/// <summary>
@@ -404,7 +404,7 @@ namespace BelsaNex.Services
 		public void OnSaveAs()
 		{
 			// A null path always brings up the save dialog.
-			Save(null);
+			Save(ActiveDocument, null);
 		}
 		#endregion
 

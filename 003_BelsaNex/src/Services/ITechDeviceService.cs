@@ -14,14 +14,20 @@ namespace BelsaNex.Services
     }
 
     /// <summary>
-    /// Device discovery; SearchDevices returns an int count and keeps earlier devices in the list.
+    /// Variant that finds TechPoint units by its own UDP broadcast protocol.
+    /// </summary>
+    public interface ITechPointDeviceService : ITechDeviceService
+    {
+    }
+
+    /// <summary>
+    /// Device discovery; SearchDevices returns an int count and rebuilds the list from that search.
     /// </summary>
     public interface ITechDeviceService
     {
-        /// <summary>Search for devices and add them to the devices list.
-        /// This is done like so:
-        /// * Only unique new devices are added to the list (i.e. can exist in list, without having been found in this search).
-        /// * Existing devices are found in the new search are updated (status propties).
+        /// <summary>Search for devices and replace the devices list with them.
+        /// Devices of earlier searches are dropped, because a device reads by its index in the
+        /// last scan; the list holds exactly the devices found by this search.
         /// </summary>
         int SearchDevices();
 

@@ -1,8 +1,6 @@
 using BelsaNex;
 using System.Windows.Forms;
 using BelsaNex.Util;
-using BelsaNex.WinForms.Base;
-using BelsaNex.WinForms.FTP;
 using BelsaNex.ViewModels;
 
 namespace BelsaNex.Services

@@ -57,22 +57,25 @@ namespace BelsaNex.Services
         }
         #endregion
         /// <summary>
-        /// The interface type argument is not read here, so every monitor is built on UdpLib
-        /// whatever value is passed.
+        /// Builds the NetLib for the interface type (TcpLib or UdpLib) and connects it, so
+        /// commands can be sent at once.
         /// </summary>
         public TechNodeMonitor(enNetInterface interfaceType, string ipAddres, int port) {
-            netLib = new UdpLib(ipAddres, port);
+            if (interfaceType == enNetInterface.TCP)
+                netLib = new TcpLib(ipAddres, port);
+            else
+                netLib = new UdpLib(ipAddres, port);
+            netLib.Connect();
         }
         #region INetCommander interface implementation...
         public void SendCommand(string command) {
             netLib.SendCommand(command);
         }
         /// <summary>
-        /// Always returns null here and never reads from netLib.
+        /// The node's reply to the last command sent.
         /// </summary>
         public string GetResponse() {
-            string s = null;
-            return s;
+            return netLib.GetResponse();
         }
         #endregion
     }

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using MitaRel.Common.Helpers.Collections;
 
 namespace BelsaNex.TechPoint
 {
@@ -79,14 +78,13 @@ namespace BelsaNex.TechPoint
             //Get the packet declared size
             this.ContentDeclaredSize = (Int32)BitConverter.ToUInt32(data, 3);
 
-            // The cap is 32 MiB (33554432 bytes). A size of 2^31 or more wraps to a negative
-            // number when cast to Int32 and so slips past this check, leaving IsPacketComplete
-            // true.
-            if (this.ContentDeclaredSize > 33554432)
+            // The cap is 32 MiB (33554432 bytes). It is checked on the unsigned value, so a size of
+            // 2^31 or more, which wraps negative as Int32, is refused too.
+            if ((UInt32)this.ContentDeclaredSize > 33554432)
             {
                 throw new TaPacketSerializationException(
                         String.Format("Content declared size {0} exceeds supported maximum of {1}",
-                            this.ContentDeclaredSize, 33554432));
+                            (UInt32)this.ContentDeclaredSize, 33554432));
             }
 
 

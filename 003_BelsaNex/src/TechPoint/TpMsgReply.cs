@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Linq;
 using System.Windows.Forms;
-using MitaRel.Common.Encryptions;
 using MitaRel.Common.Helpers;
 using MitaRel.Common.Helpers.Xml;
 

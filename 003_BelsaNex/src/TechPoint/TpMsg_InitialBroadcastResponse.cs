@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using MitaRel.Common.Encryptions;
 using MitaRel.Common.Helpers;
 using MitaRel.Common.Helpers.Xml;
 
@@ -46,7 +45,8 @@ namespace BelsaNex.TechPoint
         }
 
         /// <summary>
-        /// The encrypted AES Key is sent back to the client, this is NOT rsa encrypted...
+        /// The AES key sent back to the client, RSA encrypted with the client's public key and
+        /// base64 encoded.
         /// </summary>
         public String EncryptionKey { get; set; }
         public String Product { get; set; }

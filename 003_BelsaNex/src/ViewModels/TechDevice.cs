@@ -132,9 +132,9 @@ namespace BelsaNex.ViewModels
             set { ftpPass = value; }
         }
         /// <summary>
-        /// This is true for a null password, since only the empty string counts as unset.
+        /// A null or empty password counts as unset.
         /// </summary>
-        public bool PasswordSet { get { return ftpPass != ""; } }
+        public bool PasswordSet { get { return !string.IsNullOrEmpty(ftpPass); } }
 
         protected string username = DEFAULT_FTP_USERNAME;
         public string UserName

@@ -8,7 +8,6 @@ using BelsaNex.ViewModels;
 using BelsaNex.TechPoint;
 
 using MitaRel.Common.Helpers;
-using BelsaNex.TechPoint.TpUtil;
 
 namespace BelsaNex.ViewModels
 {
@@ -126,8 +125,8 @@ namespace BelsaNex.ViewModels
 						subnetMask = broadcastResponse.IPv4.Netmask;
 
 
-						// IsDhcp true maps to DHCP_DISABLED and false to DHCP_ENABLED.
-						dhcpMode = broadcastResponse.IPv4.IsDhcp ? enDHCPMode.DHCP_DISABLED : enDHCPMode.DHCP_ENABLED;
+						// IsDhcp true maps to Enabled and false to Disabled.
+						dhcpMode = broadcastResponse.IPv4.IsDhcp ? enDHCPMode.Enabled : enDHCPMode.Disabled;
 
 						this.name = nodeName = broadcastResponse.Name;
 

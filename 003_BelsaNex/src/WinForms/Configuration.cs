@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using BelsaNex.Services;
 using BelsaNex.ViewModels;
-using Microsoft.Practices.Unity;
+using Unity;
 using BelsaNex.WinForms.Dialogs;
 using BelsaNex.Properties;
 
@@ -60,6 +60,7 @@ namespace BelsaNex.WinForms
         private Button btnFTP;
         private Button btnFirmware;
         private Button btnTelnet;
+        private Button _btnSetPassword;
         private Panel panelMainContent;
         private RadioButton btnRadioShowBrowser;
         private RadioButton btnRadioShowDeviceList;
@@ -150,6 +151,7 @@ namespace BelsaNex.WinForms
             this.panelLeft = new Panel();
             this.panelDeviceInfo = new Panel();
             this.btnTelnet = new Button();
+            this._btnSetPassword = new Button();
             this.btnFirmware = new Button();
             this.btnFTP = new Button();
             this.pictureBox1 = new PictureBox();
@@ -364,6 +366,7 @@ namespace BelsaNex.WinForms
             // panelDeviceInfo
             // 
             this.panelDeviceInfo.BorderStyle = BorderStyle.Fixed3D;
+            this.panelDeviceInfo.Controls.Add(this._btnSetPassword);
             this.panelDeviceInfo.Controls.Add(this.btnTelnet);
             this.panelDeviceInfo.Controls.Add(this.btnFirmware);
             this.panelDeviceInfo.Controls.Add(this.btnFTP);
@@ -415,6 +418,21 @@ namespace BelsaNex.WinForms
             this.btnTelnet.Text = "Telnet";
             this.btnTelnet.UseVisualStyleBackColor = false;
             this.btnTelnet.Click += new EventHandler(this.btnTelnet_Click);
+            // 
+            // _btnSetPassword
+            // 
+            this._btnSetPassword.BackColor = SystemColors.HighlightText;
+            this._btnSetPassword.Enabled = false;
+            this._btnSetPassword.FlatStyle = FlatStyle.Flat;
+            this._btnSetPassword.Font = new Font("Microsoft Sans Serif", 9F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)));
+            this._btnSetPassword.ForeColor = Color.DarkRed;
+            this._btnSetPassword.Location = new Point(8, 425);
+            this._btnSetPassword.Name = "_btnSetPassword";
+            this._btnSetPassword.Size = new Size(212, 29);
+            this._btnSetPassword.TabIndex = 12;
+            this._btnSetPassword.Text = "Set password";
+            this._btnSetPassword.UseVisualStyleBackColor = false;
+            this._btnSetPassword.Click += new EventHandler(this._btnSetPassword_Click);
             // 
             // btnFirmware
             // 
@@ -944,6 +962,7 @@ namespace BelsaNex.WinForms
             this.btnFTP.Enabled = false;
             this.btnFirmware.Enabled = false;
             this.btnTelnet.Enabled = false;
+            this._btnSetPassword.Enabled = false;
         }
 
         /// <summary>
@@ -1149,6 +1168,7 @@ namespace BelsaNex.WinForms
             btnRebootDevice.Enabled = true;
             btnChangeIp.Enabled = true;
             btnFTP.Enabled = true;
+            _btnSetPassword.Enabled = true;
             btnFirmware.Enabled = canConfigure;
             btnTelnet.Enabled = canConfigure;
         }
@@ -1270,7 +1290,8 @@ namespace BelsaNex.WinForms
             if (_currentDevice == null) return;
 
             FirmwareUpload firmwareUpload = new FirmwareUpload(_addpService, _currentDevice.ID);
-            if (firmwareUpload != null)
+            // The dialog closes itself when the device is not found.
+            if (!firmwareUpload.IsDisposed)
                 firmwareUpload.ShowDialog();
         }
 
@@ -1279,7 +1300,8 @@ namespace BelsaNex.WinForms
             if (_currentDevice == null) return;
 
             TelnetLaunch terminalMessage = new TelnetLaunch(_addpService, _currentDevice.ID);
-            terminalMessage.Show();
+            if (!terminalMessage.IsDisposed)
+                terminalMessage.Show();
         }
 
         private void btnRadioShowDeviceList_CheckedChanged(object sender, EventArgs e)

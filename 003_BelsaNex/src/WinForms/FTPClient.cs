@@ -1308,7 +1308,7 @@ namespace BelsaNex.WinForms
                 // Set default value for unsecure connection
                 _exFTPConnection.Protocol = FileTransferProtocol.FTP;
             }
-            else
+            else if (useSecureConnection)
             {
                 Type deviceType = (_isDeviceUsed && _device != null) ? _device.GetType() : null;
                 _exFTPConnection.Protocol = GlobalSettings.FTP_GetDefaultSecureProtocol(deviceType);

@@ -26,6 +26,7 @@ namespace BelsaNex.WinForms
             // whose Length is known.
             _rtb.Text = new UTF8Encoding().GetString(
                 fileContent, 0, fileContent.Length);
+            IsModified = false;
         }
 
         protected override void Save(Stream stream)
@@ -38,14 +39,16 @@ namespace BelsaNex.WinForms
 
         protected override void AfterClose()
         {
-            // Clearing the text raises TextChanged, which marks the document as modified again
-            // after close.
+            // Clearing the text raises TextChanged, so the closed document is marked unmodified
+            // after it.
             _rtb.Text = "";
+            IsModified = false;
         }
 
         private void _rtb_TextChanged(object sender, EventArgs e)
         {
-            // Any edit, including programmatic text loads in Open, marks the document as unsaved.
+            // Any edit marks the document as unsaved; Open and AfterClose clear the mark after
+            // setting the text.
             IsModified = true;
         }
 

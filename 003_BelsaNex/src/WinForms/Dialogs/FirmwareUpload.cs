@@ -714,7 +714,7 @@ namespace BelsaNex.WinForms.Dialogs
             if (!secureConnectionWanted && (secureConnectionInplace != false)) {
                 _exFTPConnection.Protocol = FileTransferProtocol.FTP;
             }
-            else {
+            else if (secureConnectionWanted) {
                 _exFTPConnection.Protocol = GlobalSettings.FTP_GetDefaultSecureProtocol(typeof(TechNodeDevice));
             }
 
@@ -799,6 +799,7 @@ namespace BelsaNex.WinForms.Dialogs
                 connSettingsStream.Seek(0, SeekOrigin.Begin);
                 _exFTPConnection.Load(connSettingsStream);
 
+                _tbIPAddress.Text = _exFTPConnection.ServerAddress;
                 _tbUsername.Text = _exFTPConnection.UserName;
                 _tbPassword.Text = _exFTPConnection.Password;
             }
@@ -1163,6 +1164,9 @@ namespace BelsaNex.WinForms.Dialogs
                                         MemoryStream connSettingsStream)
         {
             var instance = new FirmwareUpload(addpService, deviceId);
+            // The dialog closes itself when the device is not found.
+            if (instance.IsDisposed)
+                return;
             instance.MoveOperationStage_ExternalFtpConstruction(imageLocalPath, connSettingsStream);
             instance.ShowDialog();
         }
