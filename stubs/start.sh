@@ -9,7 +9,7 @@ cd "$root"
 export BELSA_LAB_DIR=${BELSA_LAB_DIR:-/tmp/belsa-lab}
 
 missing=""
-for tool in mono Xvfb gcc ip puttytel; do command -v $tool >/dev/null || missing=1; done
+for tool in mono Xvfb gcc ip putty; do command -v $tool >/dev/null || missing=1; done
 for module in pyftpdlib OpenSSL paramiko; do /usr/bin/python3 -c "import $module" 2>/dev/null || missing=1; done
 if [ -n "$missing" ]; then
     apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq --no-install-recommends \

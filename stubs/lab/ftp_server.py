@@ -1,5 +1,5 @@
 #!/usr/bin/python3
-# Lab stand-in for the TechNode units' FTP/FTPS servers (BelsaNex lab, /work/shared/PLAN.md section 4).
+# Lab stand-in for the TechNode units' FTP/FTPS servers (BelsaNex lab, PLAN.md section 4).
 # Not product code. Run with Debian's /usr/bin/python3 (python3-pyftpdlib, python3-openssl):
 #   /usr/bin/python3 ftp_server.py --unit technode1 [--config units.conf] [--address A]
 #                                  [--port N] [--tls-port N]
@@ -12,7 +12,6 @@
 # Key and certificate are made at start under $BELSA_LAB_DIR/keys; nothing is written here.
 
 import argparse
-import configparser
 import datetime
 import ipaddress
 import logging
@@ -29,6 +28,9 @@ from pyftpdlib.handlers import FTPHandler, TLS_FTPHandler
 from pyftpdlib.ioloop import IOLoop
 from pyftpdlib.servers import FTPServer
 
+import lab_units
+from lab_units import lab_dir, prepare_folder
+
 HERE = os.path.dirname(os.path.abspath(__file__))
 FLASH_DISPLAY = '\\FLASH0\\'          # PWD of the login folder is \FLASH0\/
 IMAGE_NAME = 'image.bin'
@@ -37,46 +39,16 @@ log = logging.getLogger('unit')
 
 # --- settings ------------------------------------------------------------------------------------
 
-def lab_dir():
-    return os.environ.get('BELSA_LAB_DIR') or '/tmp/belsa-lab'
-
-
 def load_unit(config_path, unit):
-    cp = configparser.ConfigParser(interpolation=None)
-    if not cp.read(config_path):
-        sys.exit('cannot read %s' % config_path)
-    if not cp.has_section(unit):
-        sys.exit('unit %r not in %s (units: %s)' % (unit, config_path, ', '.join(cp.sections())))
-    sec = cp[unit]
-    users = {}
-    for line in sec.get('users', '').splitlines():
-        if line.strip():
-            name, _, password = line.strip().partition(':')
-            users[name] = password
-    samples = sec.get('samples', '')
-    return {
-        'unit': unit,
-        'name': sec.get('name', unit),
-        'kind': sec.get('kind', 'ftp'),
-        'address': sec.get('address', '127.0.0.1'),
-        'port': sec.getint('port', 21),
+    sec, settings = lab_units.load_unit(config_path, unit, 'ftp', 21)
+    settings.update({
         'tls_port': sec.getint('tls_port', 990),
-        'users': users,
-        'folder': os.path.join(lab_dir(), sec.get('folder', unit)),
-        'samples': os.path.join(os.path.dirname(os.path.abspath(config_path)), samples) if samples else '',
         'interface': sec.get('interface', 'blan0'),
         'prefix': sec.getint('prefix', 24),
         'reboot_delay': sec.getfloat('reboot_delay', 1.0),
         'reboot_seconds': sec.getfloat('reboot_seconds', 6.0),
-    }
-
-
-def prepare_folder(folder, samples):
-    os.makedirs(folder, exist_ok=True)
-    if not os.listdir(folder) and samples and os.path.isdir(samples):
-        for name in sorted(os.listdir(samples)):
-            shutil.copy(os.path.join(samples, name), folder)
-        log.info('%s: sample files copied', folder)
+    })
+    return settings
 
 
 def make_cert(path, address):

@@ -30,7 +30,7 @@ ip -n belsa-lan route add default dev blan0
 # start NAME COMMAND...: runs a stand-in in belsa-lan, its output in NAME.log
 start() {
     local name=$1; shift
-    ip netns exec belsa-lan "$@" >"$BELSA_LAB_DIR/$name.log" 2>&1 &
+    setsid ip netns exec belsa-lan "$@" >"$BELSA_LAB_DIR/$name.log" 2>&1 &
 }
 start techpoint-unit mono "$root/stubs/techpoint-unit/bin/Debug/net48/TechPointUnit.exe" --config "$root/stubs/techpoint-unit/unit.conf"
 start ftp-technode1 /usr/bin/python3 "$here/ftp_server.py" --unit technode1 --config "$here/units.conf"

@@ -1,5 +1,5 @@
 #!/usr/bin/python3
-# Lab stand-in for the TechPoint unit's SFTP server (BelsaNex lab, /work/shared/PLAN.md section 4).
+# Lab stand-in for the TechPoint unit's SFTP server (BelsaNex lab, PLAN.md section 4).
 # Not product code. Run with Debian's /usr/bin/python3 (python3-paramiko):
 #   /usr/bin/python3 sftp_server.py --unit techpoint [--config units.conf] [--address A] [--port N]
 # SSH on <address>:22 with password (and keyboard-interactive) login from units.conf; the only
@@ -8,10 +8,8 @@
 # $BELSA_LAB_DIR/keys; nothing is written here.
 
 import argparse
-import configparser
 import logging
 import os
-import shutil
 import signal
 import socket
 import sys
@@ -21,48 +19,13 @@ import paramiko
 from paramiko import SFTPAttributes, SFTPHandle, SFTPServer, SFTPServerInterface
 from paramiko.sftp import SFTP_FAILURE, SFTP_OK
 
+from lab_units import lab_dir, load_unit, prepare_folder
+
 HERE = os.path.dirname(os.path.abspath(__file__))
 log = logging.getLogger('unit')
 
 
 # --- settings ------------------------------------------------------------------------------------
-
-def lab_dir():
-    return os.environ.get('BELSA_LAB_DIR') or '/tmp/belsa-lab'
-
-
-def load_unit(config_path, unit):
-    cp = configparser.ConfigParser(interpolation=None)
-    if not cp.read(config_path):
-        sys.exit('cannot read %s' % config_path)
-    if not cp.has_section(unit):
-        sys.exit('unit %r not in %s (units: %s)' % (unit, config_path, ', '.join(cp.sections())))
-    sec = cp[unit]
-    users = {}
-    for line in sec.get('users', '').splitlines():
-        if line.strip():
-            name, _, password = line.strip().partition(':')
-            users[name] = password
-    samples = sec.get('samples', '')
-    return {
-        'unit': unit,
-        'name': sec.get('name', unit),
-        'kind': sec.get('kind', 'sftp'),
-        'address': sec.get('address', '127.0.0.1'),
-        'port': sec.getint('port', 22),
-        'users': users,
-        'folder': os.path.join(lab_dir(), sec.get('folder', unit)),
-        'samples': os.path.join(os.path.dirname(os.path.abspath(config_path)), samples) if samples else '',
-    }
-
-
-def prepare_folder(folder, samples):
-    os.makedirs(folder, exist_ok=True)
-    if not os.listdir(folder) and samples and os.path.isdir(samples):
-        for name in sorted(os.listdir(samples)):
-            shutil.copy(os.path.join(samples, name), folder)
-        log.info('%s: sample files copied', folder)
-
 
 def host_key(path):
     """RSA host key of the unit, made once and then reused."""
@@ -236,7 +199,7 @@ def main():
                         format='%(asctime)s [' + args.unit + ' sftp] %(message)s')
     logging.getLogger('paramiko').setLevel(logging.WARNING)
 
-    unit = load_unit(args.config, args.unit)
+    unit = load_unit(args.config, args.unit, 'sftp', 22)[1]
     if unit['kind'] != 'sftp':
         sys.exit('unit %s is kind %s, not sftp' % (args.unit, unit['kind']))
     address = args.address or unit['address']

@@ -1,4 +1,6 @@
 using System.IO;
+using EnterpriseDT.Net.Ftp;
+using EnterpriseDT.Net.Ftp.Forms;
 using System.Windows.Forms;
 using BelsaNex.Services;
 using BelsaNex.Tests.Support;
@@ -79,6 +81,38 @@ namespace BelsaNex.Tests.Ftp
                     Assert.Contains("Connection failed.", Ui.Find<TextBox>(dialog, "_tbStatus").Text);
                     Assert.True(Ui.Find<Button>(dialog, "_btnUpload").Enabled);
                     Assert.False(File.Exists(Path.Combine(LabFixture.UnitFolder("technode1/flash"), "image.bin")));
+                }
+            });
+        }
+
+        [Fact]
+        public void ValidatingWithoutSecureConnectionKeepsPlainFtp()
+        {
+            Ui.Run(() =>
+            {
+                TechNodeDevice device = _lab.FindTechNode(LabFixture.TECHNODE1_IP);
+                using (var dialog = new FirmwareUpload(_lab.Resolve<IAddpService>(), device.ID))
+                {
+                    dialog.Show();
+                    Assert.False(Ui.Find<CheckBox>(dialog, "_cbSecureConnection").Checked);
+
+                    Ui.Click(Ui.Find<CheckBox>(dialog, "_cbValidateServerCert"));
+
+                    Assert.Equal(FileTransferProtocol.FTP, Ui.Find<FTPStatusBar>(dialog, "_ftpStatusBar").Connection.Protocol);
+                }
+            });
+        }
+
+        [Fact]
+        public void DeviceThatIsGoneIsReportedWithoutTheDialog()
+        {
+            Ui.Run(() =>
+            {
+                using (var answerer = new ModalAnswerer())
+                {
+                    FirmwareUpload.CreateDialog(_lab.Resolve<IAddpService>(), "00:40:9D:77:00:99", "image.bin", new MemoryStream());
+
+                    Assert.Equal(new[] { "Can't access device API. Device not found.\n\rDevice MAC:[00:40:9D:77:00:99]" }, answerer.Messages);
                 }
             });
         }

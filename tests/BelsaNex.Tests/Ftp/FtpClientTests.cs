@@ -6,6 +6,7 @@ using BelsaNex.Services;
 using BelsaNex.Tests.Support;
 using BelsaNex.ViewModels;
 using BelsaNex.WinForms;
+using EnterpriseDT.Net.Ftp;
 using EnterpriseDT.Net.Ftp.Forms;
 using Xunit;
 
@@ -138,27 +139,49 @@ namespace BelsaNex.Tests.Ftp
             File.Copy(LabFixture.RepoFile("stubs/lab/firmware/board/image.bin"), Path.Combine(localDir, "image.bin"));
             Ui.Run(() =>
             {
-                TechNodeDevice device = _lab.FindTechNode(LabFixture.TECHNODE1_IP);
-                string offeredImage = null, offeredAddress = null;
+                string offeredImage = null, offeredAddress = null, offeredUser = null;
                 using (var answerer = new ModalAnswerer())
-                using (FTPClient client = OpenClient(device))
+                using (var client = new FTPClient(_lab.Shell, _lab.Resolve<IAddpService>()))
                 {
                     answerer.OnDialog = form =>
                     {
                         offeredImage = Ui.Find<TextBox>(form, "_tbImagePath").Text;
                         offeredAddress = Ui.Find<TextBox>(form, "_tbIPAddress").Text;
+                        offeredUser = Ui.Find<TextBox>(form, "_tbUsername").Text;
                         form.Close();
                     };
-                    Ui.Find<FTPLocalFileList>(client, "_ftpLocalFileList").Connection.LocalDirectory = localDir;
+                    client.Show();
+                    SecureFTPConnection connection = Ui.Find<FTPLocalFileList>(client, "_ftpLocalFileList").Connection;
+                    connection.Protocol = FileTransferProtocol.FTP;
+                    connection.ServerAddress = LabFixture.TECHNODE1_IP;
+                    connection.UserName = TechDevice.DEFAULT_FTP_USERNAME;
+                    connection.Password = TechDevice.DEFAULT_FTP_PASSWORD;
+                    connection.LocalDirectory = localDir;
                     Ui.Click(client, "_btnConnect");
                     Assert.True(Ui.WaitUntil(() => Lists(client, "_ftpLocalFileList", "image.bin"), 15000));
 
                     Transfer(client, "_ftpLocalFileList", "image.bin", true);
 
                     Assert.True(Ui.WaitUntil(() => offeredImage != null, 15000));
+                    Assert.StartsWith("Show special form for TN image update?", answerer.Messages[0]);
                     Assert.Equal(Path.Combine(localDir, "image.bin"), offeredImage);
                     Assert.Equal(LabFixture.TECHNODE1_IP, offeredAddress);
+                    Assert.Equal(TechDevice.DEFAULT_FTP_USERNAME, offeredUser);
                     Assert.False(File.Exists(Path.Combine(LabFixture.UnitFolder("technode1/flash"), "image.bin")));
+                }
+            });
+        }
+
+        [Fact]
+        public void SavedPlainProtocolStaysPlain()
+        {
+            Ui.Run(() =>
+            {
+                BelsaNex.Properties.Settings.Default.FTPClient_FTPProtocol = FileTransferProtocol.FTP;
+                using (var client = new FTPClient(_lab.Shell, _lab.Resolve<IAddpService>()))
+                {
+                    Assert.False(Ui.Find<CheckBox>(client, "_cbSecureConnection").Checked);
+                    Assert.Equal(FileTransferProtocol.FTP, Ui.Find<FTPLocalFileList>(client, "_ftpLocalFileList").Connection.Protocol);
                 }
             });
         }

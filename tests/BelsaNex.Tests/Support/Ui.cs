@@ -71,6 +71,14 @@ namespace BelsaNex.Tests.Support
             return true;
         }
 
+        /// <summary>
+        /// Clicks a check box as the user does: it toggles and raises Click.
+        /// </summary>
+        public static void Click(CheckBox checkBox)
+        {
+            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(checkBox, new object[] { EventArgs.Empty });
+        }
+
         public static IEnumerable<Control> AllControls(Control parent)
         {
             foreach (Control child in parent.Controls)

@@ -29,6 +29,7 @@ namespace BelsaNex.Tests.TechNode
         public void TelnetConnectsToTheSelectedTechNode()
         {
             string peerLog = Path.Combine(LabFixture.LabDir, "telnet-technode1.log");
+            int logged = File.ReadAllText(peerLog).Length;
             Ui.Run(() =>
             {
                 TechNodeDevice device = _lab.FindTechNode(LabFixture.TECHNODE1_IP);
@@ -41,12 +42,13 @@ namespace BelsaNex.Tests.TechNode
             });
             try
             {
-                Assert.True(SpinWait.SpinUntil(() => File.ReadAllText(peerLog).Contains("connection from 10.77.0.1"), 15000));
+                Assert.True(SpinWait.SpinUntil(() => File.ReadAllText(peerLog).Substring(logged).Contains("connection from 10.77.0.1"), 15000));
             }
             finally
             {
-                foreach (Process puttytel in Process.GetProcessesByName("puttytel"))
-                    puttytel.Kill();
+                // Mono names the processes it started by their path.
+                foreach (Process putty in Process.GetProcesses().Where(p => Path.GetFileName(p.ProcessName) == "putty" && !p.HasExited))
+                    putty.Kill();
             }
         }
 
