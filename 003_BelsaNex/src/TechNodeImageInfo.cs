@@ -58,7 +58,11 @@ namespace BelsaNex
                 if (info.IsValid && boardType != 0)
                     info.BoardType = boardType;
             }
-            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            catch (IOException)
+            {
+                info.IsValid = false;
+            }
+            catch (UnauthorizedAccessException)
             {
                 info.IsValid = false;
             }

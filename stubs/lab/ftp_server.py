@@ -1,5 +1,5 @@
 #!/usr/bin/python3
-# Lab stand-in for the TechNode units' FTP/FTPS servers (BelsaNex lab, PLAN.md section 4).
+# Lab stand-in for the TechNode units' FTP/FTPS servers (BelsaNex lab, README.md: "The lab").
 # Not product code. Run with Debian's /usr/bin/python3 (python3-pyftpdlib, python3-openssl):
 #   /usr/bin/python3 ftp_server.py --unit technode1 [--config units.conf] [--address A]
 #                                  [--port N] [--tls-port N]

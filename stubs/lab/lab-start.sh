@@ -13,6 +13,17 @@ bash "$here/lab-stop.sh"
 rm -rf "$BELSA_LAB_DIR"/technode1 "$BELSA_LAB_DIR"/technode2 "$BELSA_LAB_DIR"/techpoint
 mkdir -p "$BELSA_LAB_DIR"
 
+# The lab's name service: `ip netns exec` mounts this file over /etc/hosts in belsa-pc, so the
+# lab's addresses have names there (the PC is known by this machine's host name).
+mkdir -p /etc/netns/belsa-pc
+cat >/etc/netns/belsa-pc/hosts <<EOF
+127.0.0.1 localhost
+10.77.0.1 $(hostname)
+10.77.0.2 techpoint
+10.77.0.3 technode1
+10.77.0.4 technode2
+EOF
+
 ip netns add belsa-pc
 ip netns add belsa-lan
 ip link add bpc0 netns belsa-pc type veth peer name blan0 netns belsa-lan

@@ -1,8 +1,8 @@
 #!/usr/bin/python3
-# Lab stand-in for the TechPoint unit's SFTP server (BelsaNex lab, PLAN.md section 4).
+# Lab stand-in for the TechPoint unit's SFTP server (BelsaNex lab, README.md: "The lab").
 # Not product code. Run with Debian's /usr/bin/python3 (python3-paramiko):
 #   /usr/bin/python3 sftp_server.py --unit techpoint [--config units.conf] [--address A] [--port N]
-# SSH on <address>:22 with password (and keyboard-interactive) login from units.conf; the only
+# SSH on <address>:22 with password login from units.conf; the only
 # service is the "sftp" subsystem, rooted at the unit's folder: list, stat, upload, download,
 # rename, remove, mkdir, rmdir, set attributes. The host key is made at start under
 # $BELSA_LAB_DIR/keys; nothing is written here.
@@ -42,9 +42,8 @@ class UnitSSH(paramiko.ServerInterface):
     def __init__(self, users, peer):
         self.users = users
         self.peer = peer
-        self.user = None
 
-    def _check(self, username, password):
+    def check_auth_password(self, username, password):
         if username in self.users and self.users[username] == password:
             log.info('%s: %s logged in', self.peer, username)
             return paramiko.AUTH_SUCCESSFUL
@@ -52,19 +51,7 @@ class UnitSSH(paramiko.ServerInterface):
         return paramiko.AUTH_FAILED
 
     def get_allowed_auths(self, username):
-        return 'password,keyboard-interactive'
-
-    def check_auth_password(self, username, password):
-        return self._check(username, password)
-
-    def check_auth_interactive(self, username, submethods):
-        self.user = username
-        query = paramiko.server.InteractiveQuery()
-        query.add_prompt('Password: ', False)
-        return query
-
-    def check_auth_interactive_response(self, responses):
-        return self._check(self.user, responses[0] if len(responses) == 1 else None)
+        return 'password'
 
     def check_channel_request(self, kind, chanid):
         if kind == 'session':

@@ -14,7 +14,7 @@ namespace BelsaNex.Stubs.TechPointUnit
         private const string USAGE =
             "usage: mono TechPointUnit.exe [--conf|--config FILE] [--KEY VALUE | --KEY=VALUE]...\n" +
             "  FILE defaults to unit.conf beside the program; keys: name product vendor version address\n" +
-            "  netmask gateway mac dhcp password restart-silence port reply(unicast|broadcast) source";
+            "  netmask gateway mac dhcp password restart-silence port";
 
         public static int Main(string[] args)
         {

@@ -10,8 +10,7 @@ namespace BelsaNex.Stubs.TechPointUnit
     /// <summary>
     /// Turns the PEM that TpEncryptionUtil.RSAExportPublicKeyToPEM writes, DER
     /// SEQUENCE { SEQUENCE { OID rsaEncryption, NULL }, BIT STRING { SEQUENCE { INTEGER modulus,
-    /// INTEGER exponent } } }, into RSAParameters. A bare PKCS#1 SEQUENCE { modulus, exponent }
-    /// ("BEGIN RSA PUBLIC KEY") is read too.
+    /// INTEGER exponent } } }, into RSAParameters.
     /// </summary>
     public static class TpRsaPublicKeyReader
     {
@@ -42,24 +41,21 @@ namespace BelsaNex.Stubs.TechPointUnit
             int pos = 0;
             int end = Enter(der, ref pos, TAG_SEQUENCE, der.Length);
 
-            if (pos < end && der[pos] == TAG_SEQUENCE)
-            {
-                // SubjectPublicKeyInfo: the algorithm, then the key as a BIT STRING.
-                int algEnd = Enter(der, ref pos, TAG_SEQUENCE, end);
-                int oidEnd = Enter(der, ref pos, TAG_OID, algEnd);
-                if (!der.Skip(pos).Take(oidEnd - pos).SequenceEqual(RSA_ENCRYPTION_OID))
-                    throw new FormatException("Public key is not an RSA key");
-                pos = oidEnd;
-                if (pos < algEnd)
-                    Enter(der, ref pos, TAG_NULL, algEnd);
+            // SubjectPublicKeyInfo: the algorithm, then the key as a BIT STRING.
+            int algEnd = Enter(der, ref pos, TAG_SEQUENCE, end);
+            int oidEnd = Enter(der, ref pos, TAG_OID, algEnd);
+            if (!der.Skip(pos).Take(oidEnd - pos).SequenceEqual(RSA_ENCRYPTION_OID))
+                throw new FormatException("Public key is not an RSA key");
+            pos = oidEnd;
+            if (pos < algEnd)
+                Enter(der, ref pos, TAG_NULL, algEnd);
 
-                pos = algEnd;
-                end = Enter(der, ref pos, TAG_BIT_STRING, end);
-                if (pos >= end || der[pos] != 0)
-                    throw new FormatException("Public key BIT STRING has unused bits");
-                pos++;
-                end = Enter(der, ref pos, TAG_SEQUENCE, end);
-            }
+            pos = algEnd;
+            end = Enter(der, ref pos, TAG_BIT_STRING, end);
+            if (pos >= end || der[pos] != 0)
+                throw new FormatException("Public key BIT STRING has unused bits");
+            pos++;
+            end = Enter(der, ref pos, TAG_SEQUENCE, end);
 
             var parameters = new RSAParameters();
             parameters.Modulus = ReadUnsignedInteger(der, ref pos, end);

@@ -12,7 +12,7 @@ namespace BelsaNex.Stubs.TechPointUnit
     /// <summary>
     /// Plays one TechPoint unit. A plain InitialBroadcast gets a plain InitialBroadcastResponse
     /// carrying a fresh AES key for that client (clients are told apart by address); the
-    /// client's encrypted SimpleMessage (Ping, Restart, Disconnect) and ChangeIpConfig then get
+    /// client's encrypted SimpleMessage Restart and ChangeIpConfig then get
     /// an encrypted TpMsgReply to their MessageID. After an accepted Restart the unit answers
     /// nothing for the configured silence. Everything else is logged and ignored.
     /// </summary>
@@ -41,34 +41,9 @@ namespace BelsaNex.Stubs.TechPointUnit
             _listener.EnableBroadcast = true;
             _listener.Client.Bind(new IPEndPoint(IPAddress.Any, settings.Port));
 
-            _sender = CreateSender(settings.Source.Length == 0 ? settings.Address : settings.Source);
-        }
-
-        /// <summary>
-        /// Replies leave from their own socket bound to the unit's address, so their source is
-        /// that address even where the host has several.
-        /// </summary>
-        private static UdpClient CreateSender(string source)
-        {
-            var sender = new UdpClient(AddressFamily.InterNetwork);
-            sender.EnableBroadcast = true;
-            if (string.Equals(source, "any", StringComparison.OrdinalIgnoreCase))
-                return sender;
-
-            try
-            {
-                sender.Client.Bind(new IPEndPoint(TpUnitSettings.ParseIPv4(source), 0));
-                Program.Log("Replies are sent from {0}", source);
-                return sender;
-            }
-            catch (Exception ex)
-            {
-                sender.Close();
-                Program.Log("Warning: cannot send from {0} ({1}); the routing chooses the source", source, ex.Message);
-                var anySender = new UdpClient(AddressFamily.InterNetwork);
-                anySender.EnableBroadcast = true;
-                return anySender;
-            }
+            // Replies leave from their own socket bound to the unit's address, so their source
+            // is that address even where the host has several.
+            _sender = new UdpClient(new IPEndPoint(TpUnitSettings.ParseIPv4(settings.Address), 0));
         }
 
         public void Dispose()
@@ -84,8 +59,8 @@ namespace BelsaNex.Stubs.TechPointUnit
         /// </summary>
         public void Run()
         {
-            Program.Log("{0} ({1}, {2} {3}) listening on UDP {4}, replies by {5}", _settings.Name, _settings.Product,
-                _settings.Vendor, _settings.Version, _settings.Port, _settings.Reply.ToString().ToLowerInvariant());
+            Program.Log("{0} ({1}, {2} {3}) listening on UDP {4}", _settings.Name, _settings.Product,
+                _settings.Vendor, _settings.Version, _settings.Port);
             Program.Log("Reports {0}", DescribeIPv4());
 
             while (!_stop)
@@ -250,18 +225,11 @@ namespace BelsaNex.Stubs.TechPointUnit
             restart = false;
             switch (msg.Message)
             {
-                case TpMsg_SimpleMessageEnum.Ping:
-                    return new TpMsgReply(msg, TaLanlatoMsgReplyStatusCodes.OK);
-
                 case TpMsg_SimpleMessageEnum.Restart:
                     if (msg.Password != _settings.Password)
                         return new TpMsgReply(msg, TaLanlatoMsgReplyStatusCodes.Error, "Wrong password, restart refused");
                     restart = true;
                     return new TpMsgReply(msg, TaLanlatoMsgReplyStatusCodes.OK, "Restarting");
-
-                case TpMsg_SimpleMessageEnum.Disconnect:
-                    _clientKeys.Remove(remote.Address);
-                    return new TpMsgReply(msg, TaLanlatoMsgReplyStatusCodes.OK);
 
                 default:
                     Program.Log("{0}: peer reports {1}: {2}", remote.Address, msg.Message, msg.Value);
@@ -310,18 +278,16 @@ namespace BelsaNex.Stubs.TechPointUnit
 
         #region Helpers
         /// <summary>
-        /// Unicast goes to the sender's address on the unit's port (the program listens there,
-        /// not on the port it sent from); broadcast to 255.255.255.255 on that port.
+        /// Replies go to the sender's address on the unit's port (the program listens there,
+        /// not on the port it sent from).
         /// </summary>
         private void Send(byte[] packet, IPEndPoint remote)
         {
-            IPAddress target = _settings.Reply == TpUnitReplyMode.Broadcast ? IPAddress.Broadcast : remote.Address;
-
             _sentHashes.Enqueue(ComputeHash(packet));
             if (_sentHashes.Count > SENT_HASHES_KEPT)
                 _sentHashes.Dequeue();
 
-            _sender.Send(packet, packet.Length, new IPEndPoint(target, _settings.Port));
+            _sender.Send(packet, packet.Length, new IPEndPoint(remote.Address, _settings.Port));
         }
 
         private string DescribeIPv4()

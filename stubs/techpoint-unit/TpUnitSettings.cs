@@ -8,17 +8,6 @@ using System.Net;
 namespace BelsaNex.Stubs.TechPointUnit
 {
     /// <summary>
-    /// How the unit sends its replies back.
-    /// </summary>
-    public enum TpUnitReplyMode
-    {
-        /// <summary>To the sender's address on the unit's port.</summary>
-        Unicast,
-        /// <summary>To 255.255.255.255 on the unit's port, as the program sends.</summary>
-        Broadcast
-    }
-
-    /// <summary>
     /// Identity, network settings and behaviour of the stand-in. Read from "key = value" lines
     /// (unit.conf) and then from --key value / --key=value arguments, the later winning.
     /// </summary>
@@ -39,9 +28,6 @@ namespace BelsaNex.Stubs.TechPointUnit
         public string Password = "tp-admin";
         public double RestartSilenceSeconds = 5;
         public int Port = 7020;
-        public TpUnitReplyMode Reply = TpUnitReplyMode.Unicast;
-        /// <summary>Address replies are sent from: "" = Address at start, "any" = routing's choice.</summary>
-        public string Source = "";
         #endregion Settings
 
         #region Loading
@@ -132,8 +118,6 @@ namespace BelsaNex.Stubs.TechPointUnit
                 case "password": Password = value; break;
                 case "restart-silence": RestartSilenceSeconds = double.Parse(value, CultureInfo.InvariantCulture); break;
                 case "port": Port = int.Parse(value, CultureInfo.InvariantCulture); break;
-                case "reply": Reply = (TpUnitReplyMode)Enum.Parse(typeof(TpUnitReplyMode), value, true); break;
-                case "source": Source = value; break;
                 default: throw new ArgumentException("Unknown setting: " + key);
             }
         }

@@ -20,7 +20,9 @@ namespace MitaRel.Common.Helpers.Monitoring
             set
             {
                 if (_monitoring == value)
+                {
                     return;
+                }
 
                 _monitoring = value;
                 if (_monitoring)
@@ -45,7 +47,9 @@ namespace MitaRel.Common.Helpers.Monitoring
             protected set
             {
                 if (_statusStr == value)
+                {
                     return;
+                }
 
                 _statusStr = value;
                 OnPropertyChanged("StatusStr");
@@ -71,7 +75,9 @@ namespace MitaRel.Common.Helpers.Monitoring
                 Refresh();
 
                 if (!_monitoring || _monitoringThread != thisThread)
+                {
                     break;
+                }
 
                 Thread.Sleep(_monitoringInterval_MilliSec);
             }

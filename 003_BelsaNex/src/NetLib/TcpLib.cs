@@ -34,6 +34,7 @@ namespace NetLib
         }
         #endregion
         #region Properties...
+        #endregion
         /// <summary>
         /// Connect must be called before SendCommand or Close, since both use client.
         /// </summary>
@@ -43,7 +44,7 @@ namespace NetLib
         int received = 0;
         string ipAddress;
         int port;
-        #endregion
+
         public TcpLib(string ipAddress, int port) {
             this.ipAddress = ipAddress;
             this.port = port;

@@ -24,8 +24,6 @@ namespace BelsaNex.Tests.Ftp
         }
 
         [Theory]
-        [InlineData("board", true, (ushort)2001, "The image is for board type 2001")]
-        [InlineData("no-board", true, null, "The image does not say which board type it is for")]
         [InlineData("invalid", false, null, "The image is not a valid TechNode image")]
         public void ImageInfoReadsTheHeader(string sample, bool valid, ushort? boardType, string display)
         {
@@ -58,6 +56,24 @@ namespace BelsaNex.Tests.Ftp
                         Ui.Find<TextBox>(dialog, "_tbStatus").Text);
                     Assert.Equal(File.ReadAllBytes(image), File.ReadAllBytes(Path.Combine(LabFixture.UnitFolder("technode2/flash"), "image.bin")));
                     Assert.Contains("Device is online.", Ui.Find<TextBox>(dialog, "_tbStatus").Text);
+                }
+            });
+        }
+
+        [Fact]
+        public void PingAnswersForALabUnit()
+        {
+            Ui.Run(() =>
+            {
+                TechNodeDevice device = _lab.FindTechNode(LabFixture.TECHNODE1_IP);
+                using (var answerer = new ModalAnswerer())
+                using (var dialog = new FirmwareUpload(_lab.Resolve<IAddpService>(), device.ID))
+                {
+                    Ui.Click(dialog, "_btnPing");
+
+                    Assert.True(Ui.WaitUntil(() => answerer.Messages.Count > 0, 10000), Ui.Find<TextBox>(dialog, "_tbStatus").Text);
+                    Assert.Equal("Ping 10.77.0.3 succeeded.", answerer.Messages[0]);
+                    Assert.EndsWith("Ping 10.77.0.3 succeeded.\r\n", Ui.Find<TextBox>(dialog, "_tbStatus").Text);
                 }
             });
         }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using BelsaNex.Services;
 using BelsaNex.Tests.Support;
@@ -113,6 +114,29 @@ namespace BelsaNex.Tests.Ftp
         }
 
         [Fact]
+        public void TypedLocalFolderIsListed()
+        {
+            string localDir = Path.Combine(Path.GetTempPath(), "belsanex-typed-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(localDir);
+            File.WriteAllText(Path.Combine(localDir, "typed.txt"), "");
+            Ui.Run(() =>
+            {
+                using (FTPClient client = OpenClient(_lab.FindTechNode(LabFixture.TECHNODE1_IP)))
+                {
+                    var localList = Ui.Find<FTPLocalFileList>(client, "_ftpLocalFileList");
+                    // As on a first start: the client's default folder, which does not exist here.
+                    localList.Connection.LocalDirectory = "C:";
+
+                    localList.DirectoryTextBox.Text = localDir;
+                    typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(localList.DirectoryTextBox, new object[] { new KeyEventArgs(Keys.Enter) });
+
+                    Assert.True(Lists(client, "_ftpLocalFileList", "typed.txt"));
+                }
+            });
+        }
+
+        [Fact]
         public void WrongPasswordIsRefusedAndTheConnectionStaysClosed()
         {
             Ui.Run(() =>
@@ -175,13 +199,21 @@ namespace BelsaNex.Tests.Ftp
         [Fact]
         public void SavedPlainProtocolStaysPlain()
         {
+            FileTransferProtocol savedProtocol = BelsaNex.Properties.Settings.Default.FTPClient_FTPProtocol;
             Ui.Run(() =>
             {
                 BelsaNex.Properties.Settings.Default.FTPClient_FTPProtocol = FileTransferProtocol.FTP;
-                using (var client = new FTPClient(_lab.Shell, _lab.Resolve<IAddpService>()))
+                try
                 {
-                    Assert.False(Ui.Find<CheckBox>(client, "_cbSecureConnection").Checked);
-                    Assert.Equal(FileTransferProtocol.FTP, Ui.Find<FTPLocalFileList>(client, "_ftpLocalFileList").Connection.Protocol);
+                    using (var client = new FTPClient(_lab.Shell, _lab.Resolve<IAddpService>()))
+                    {
+                        Assert.False(Ui.Find<CheckBox>(client, "_cbSecureConnection").Checked);
+                        Assert.Equal(FileTransferProtocol.FTP, Ui.Find<FTPLocalFileList>(client, "_ftpLocalFileList").Connection.Protocol);
+                    }
+                }
+                finally
+                {
+                    BelsaNex.Properties.Settings.Default.FTPClient_FTPProtocol = savedProtocol;
                 }
             });
         }

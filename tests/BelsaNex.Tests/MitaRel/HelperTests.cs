@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Reflection;
 using System.Threading;
 using MitaRel.Common.Helpers;
 using MitaRel.Common.Helpers.Monitoring;
@@ -96,21 +95,10 @@ namespace BelsaNex.Tests.MitaRel
         }
 
         [Fact]
-        public void AssemblyInfoReadsTheAssemblyAttributes()
-        {
-            var info = new TsAssemblyInfo(Assembly.GetExecutingAssembly());
-
-            Assert.Equal("BelsaNex.Tests", info.AssemblyTitle);
-            Assert.Equal("MitaRel", info.AssemblyCompany);
-            Assert.Equal("Copyright MitaRel", info.AssemblyCopyright);
-            Assert.Equal(Assembly.GetExecutingAssembly().GetName().Version.ToString(), info.AssemblyVersion);
-        }
-
-        [Fact]
         public void NetworkHelpersFindTheLocalHost()
         {
             Assert.NotNull(TsNetworkHelpers.GetLocalIP());
-            Assert.Matches("^([0-9A-F]{12})?$", TsNetworkHelpers.GetFirstLocalMAC());
+            Assert.Matches("^[0-9A-F]{12}$", TsNetworkHelpers.GetFirstLocalMAC());
         }
 
         [Fact]

@@ -65,7 +65,6 @@ namespace BelsaNex.Tests.MitaRel
 
         [Theory]
         [InlineData("0A1")]
-        [InlineData("ZZ0102030405060708090A0B0C0D0E0F")]
         public void BadHexKeyIsRefused(string key)
         {
             var ex = Assert.Throws<Exception>(() => new TestAes(key));

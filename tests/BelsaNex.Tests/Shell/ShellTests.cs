@@ -67,6 +67,31 @@ namespace BelsaNex.Tests.Shell
         }
 
         [Fact]
+        public void SearchAllListsTheLabUnitsAndShowsTheSelectedOne()
+        {
+            // The TechPoint answers nothing for a while after a restart: wait until it does.
+            Assert.NotNull(_lab.FindTechPoint());
+            Ui.Run(() =>
+            {
+                Configuration configuration = Shell.MdiChildren.OfType<Configuration>().Single();
+                Ui.Find<Button>(configuration, "btnStartSearch").ContextMenuStrip.Items["_menuItemSearchAll"].PerformClick();
+
+                ListView list = Ui.Find<ListView>(configuration, "listViewDevices");
+                Assert.Equal(new[]
+                {
+                    "TechPoint 300|10.77.0.2|00:40:9D:77:00:02|TP-Lab-1",
+                    "TechNode 2000|10.77.0.3|00:40:9D:77:00:03|TechNode-1",
+                    "TechNode 2000|10.77.0.4|00:40:9D:77:00:04|TechNode-2",
+                }, list.Items.Cast<ListViewItem>().Select(i => string.Join("|", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text))));
+
+                list.Items[2].Selected = true;
+                Assert.Equal(new[] { "10.77.0.4", "00:40:9D:77:00:04", "TechNode-2", "10.77.0.254", "10.77.0.254", "255.255.255.0", "1", "HTTPS (secure)", "1033", "Disabled", "2.6.0.1" },
+                    new[] { "IPAddress", "MACAddress", "Name", "DNSAddress", "GatewayAddress", "SubnetMask", "Advisory", "WebProtocol", "VendorID", "DHCPMode", "Version" }
+                        .Select(field => Ui.Find<TextBox>(configuration, "tbDevice" + field).Text));
+            });
+        }
+
+        [Fact]
         public void ServiceEventsReachTheLog()
         {
             Ui.Run(() =>

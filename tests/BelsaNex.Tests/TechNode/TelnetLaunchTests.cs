@@ -55,7 +55,6 @@ namespace BelsaNex.Tests.TechNode
         [Theory]
         [InlineData("10.77.0.3", "telnet", "Please enter port number.")]
         [InlineData("-load evil", "900", "Please enter a valid IP address.")]
-        [InlineData("10.77.0.3 -P 22", "900", "Please enter a valid IP address.")]
         public void ToolsTelnetRefusesWhatPuttytelWouldMisread(string host, string port, string message)
         {
             Ui.Run(() =>

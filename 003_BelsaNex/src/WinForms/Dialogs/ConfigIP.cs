@@ -18,8 +18,6 @@ namespace BelsaNex.WinForms.Dialogs
         #region Private members
 
         private System.ComponentModel.IContainer components = null;
-        private GroupBox _gbCurrent;
-        private Label _lblCurrent;
         private RadioButton _rbAutomatic;
         private RadioButton _rbStatic;
         private Label _lblIPAddress;
@@ -46,8 +44,6 @@ namespace BelsaNex.WinForms.Dialogs
             InitializeComponent();
 
             this.Text = string.Format("Change IP - {0}", device.Name);
-            _lblCurrent.Text = string.Format("IP address: {0}\r\nSubnet mask: {1}\r\nGateway: {2}\r\nDHCP mode: {3}",
-                device.IpAddress, device.SubnetMask, device.GatewayAddress, device.DhcpMode);
             _tbIPAddress.Text = device.IpAddress;
             _tbSubnetMask.Text = device.SubnetMask;
             _tbGateway.Text = device.GatewayAddress;
@@ -71,8 +67,6 @@ namespace BelsaNex.WinForms.Dialogs
 
         private void InitializeComponent()
         {
-            this._gbCurrent = new GroupBox();
-            this._lblCurrent = new Label();
             this._rbAutomatic = new RadioButton();
             this._rbStatic = new RadioButton();
             this._lblIPAddress = new Label();
@@ -85,29 +79,12 @@ namespace BelsaNex.WinForms.Dialogs
             this._tbPassword = new TextBox();
             this._btnApply = new Button();
             this._btnCancel = new Button();
-            this._gbCurrent.SuspendLayout();
             this.SuspendLayout();
-            // 
-            // _gbCurrent
-            // 
-            this._gbCurrent.Controls.Add(this._lblCurrent);
-            this._gbCurrent.Location = new Point(12, 8);
-            this._gbCurrent.Name = "_gbCurrent";
-            this._gbCurrent.Size = new Size(296, 84);
-            this._gbCurrent.TabIndex = 0;
-            this._gbCurrent.TabStop = false;
-            this._gbCurrent.Text = "Current settings";
-            // 
-            // _lblCurrent
-            // 
-            this._lblCurrent.Dock = DockStyle.Fill;
-            this._lblCurrent.Name = "_lblCurrent";
-            this._lblCurrent.TabIndex = 0;
             // 
             // _rbAutomatic
             // 
             this._rbAutomatic.AutoSize = true;
-            this._rbAutomatic.Location = new Point(12, 100);
+            this._rbAutomatic.Location = new Point(12, 12);
             this._rbAutomatic.Name = "_rbAutomatic";
             this._rbAutomatic.TabIndex = 1;
             this._rbAutomatic.Text = "Obtain an IP address automatically (DHCP)";
@@ -117,7 +94,7 @@ namespace BelsaNex.WinForms.Dialogs
             // _rbStatic
             // 
             this._rbStatic.AutoSize = true;
-            this._rbStatic.Location = new Point(12, 123);
+            this._rbStatic.Location = new Point(12, 35);
             this._rbStatic.Name = "_rbStatic";
             this._rbStatic.TabIndex = 2;
             this._rbStatic.Text = "Use the following IP address";
@@ -125,7 +102,7 @@ namespace BelsaNex.WinForms.Dialogs
             // 
             // _lblIPAddress
             // 
-            this._lblIPAddress.Location = new Point(30, 152);
+            this._lblIPAddress.Location = new Point(30, 64);
             this._lblIPAddress.Name = "_lblIPAddress";
             this._lblIPAddress.Size = new Size(90, 20);
             this._lblIPAddress.TabIndex = 3;
@@ -133,14 +110,14 @@ namespace BelsaNex.WinForms.Dialogs
             // 
             // _tbIPAddress
             // 
-            this._tbIPAddress.Location = new Point(128, 149);
+            this._tbIPAddress.Location = new Point(128, 61);
             this._tbIPAddress.Name = "_tbIPAddress";
             this._tbIPAddress.Size = new Size(180, 20);
             this._tbIPAddress.TabIndex = 4;
             // 
             // _lblSubnetMask
             // 
-            this._lblSubnetMask.Location = new Point(30, 178);
+            this._lblSubnetMask.Location = new Point(30, 90);
             this._lblSubnetMask.Name = "_lblSubnetMask";
             this._lblSubnetMask.Size = new Size(90, 20);
             this._lblSubnetMask.TabIndex = 5;
@@ -148,14 +125,14 @@ namespace BelsaNex.WinForms.Dialogs
             // 
             // _tbSubnetMask
             // 
-            this._tbSubnetMask.Location = new Point(128, 175);
+            this._tbSubnetMask.Location = new Point(128, 87);
             this._tbSubnetMask.Name = "_tbSubnetMask";
             this._tbSubnetMask.Size = new Size(180, 20);
             this._tbSubnetMask.TabIndex = 6;
             // 
             // _lblGateway
             // 
-            this._lblGateway.Location = new Point(30, 204);
+            this._lblGateway.Location = new Point(30, 116);
             this._lblGateway.Name = "_lblGateway";
             this._lblGateway.Size = new Size(90, 20);
             this._lblGateway.TabIndex = 7;
@@ -163,14 +140,14 @@ namespace BelsaNex.WinForms.Dialogs
             // 
             // _tbGateway
             // 
-            this._tbGateway.Location = new Point(128, 201);
+            this._tbGateway.Location = new Point(128, 113);
             this._tbGateway.Name = "_tbGateway";
             this._tbGateway.Size = new Size(180, 20);
             this._tbGateway.TabIndex = 8;
             // 
             // _lblPassword
             // 
-            this._lblPassword.Location = new Point(12, 240);
+            this._lblPassword.Location = new Point(12, 152);
             this._lblPassword.Name = "_lblPassword";
             this._lblPassword.Size = new Size(108, 20);
             this._lblPassword.TabIndex = 9;
@@ -178,7 +155,7 @@ namespace BelsaNex.WinForms.Dialogs
             // 
             // _tbPassword
             // 
-            this._tbPassword.Location = new Point(128, 237);
+            this._tbPassword.Location = new Point(128, 149);
             this._tbPassword.Name = "_tbPassword";
             this._tbPassword.Size = new Size(180, 20);
             this._tbPassword.TabIndex = 10;
@@ -186,7 +163,7 @@ namespace BelsaNex.WinForms.Dialogs
             // 
             // _btnApply
             // 
-            this._btnApply.Location = new Point(152, 272);
+            this._btnApply.Location = new Point(152, 184);
             this._btnApply.Name = "_btnApply";
             this._btnApply.Size = new Size(75, 23);
             this._btnApply.TabIndex = 11;
@@ -197,7 +174,7 @@ namespace BelsaNex.WinForms.Dialogs
             // _btnCancel
             // 
             this._btnCancel.DialogResult = DialogResult.Cancel;
-            this._btnCancel.Location = new Point(233, 272);
+            this._btnCancel.Location = new Point(233, 184);
             this._btnCancel.Name = "_btnCancel";
             this._btnCancel.Size = new Size(75, 23);
             this._btnCancel.TabIndex = 12;
@@ -210,7 +187,7 @@ namespace BelsaNex.WinForms.Dialogs
             this.AutoScaleDimensions = new SizeF(6F, 13F);
             this.AutoScaleMode = AutoScaleMode.Font;
             this.CancelButton = this._btnCancel;
-            this.ClientSize = new Size(320, 307);
+            this.ClientSize = new Size(320, 219);
             this.Controls.Add(this._btnCancel);
             this.Controls.Add(this._btnApply);
             this.Controls.Add(this._tbPassword);
@@ -223,7 +200,6 @@ namespace BelsaNex.WinForms.Dialogs
             this.Controls.Add(this._lblIPAddress);
             this.Controls.Add(this._rbStatic);
             this.Controls.Add(this._rbAutomatic);
-            this.Controls.Add(this._gbCurrent);
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
@@ -231,7 +207,6 @@ namespace BelsaNex.WinForms.Dialogs
             this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.CenterParent;
             this.Text = "Change IP";
-            this._gbCurrent.ResumeLayout(false);
             this.ResumeLayout(false);
             this.PerformLayout();
         }

@@ -2,15 +2,13 @@
 // callers.
 using System;
 using System.ComponentModel;
-using System.IO;
 using System.Windows.Forms;
 
 namespace EnterpriseDT.Net.Ftp.Forms
 {
     /// <summary>
     /// Ties buttons to a connection: ConnectEventSource connects (a failure is shown in a message
-    /// box), CloseEventSource closes, each enabled only when it can act; loads and saves connection
-    /// files through LoadDialog and SaveDialog.
+    /// box), CloseEventSource closes, each enabled only when it can act.
     /// </summary>
     public class FTPController : Component
     {
@@ -86,10 +84,9 @@ namespace EnterpriseDT.Net.Ftp.Forms
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
         public SaveFileDialog SaveDialog { get; private set; }
 
-        /// <summary> The connection file last loaded or saved; the dialogs start there. </summary>
         public string MostRecentFile { get; set; }
 
-        /// <summary> Owner of the dialogs and message boxes. </summary>
+        /// <summary> Owner of the message boxes. </summary>
         public Form ParentForm { get; set; }
 
         #endregion
@@ -107,60 +104,6 @@ namespace EnterpriseDT.Net.Ftp.Forms
             catch (Exception ex)
             {
                 MessageBox.Show(ParentForm, string.Format("Could not connect to {0}:\r\n{1}", _connection.ServerAddress, ex.Message),
-                                Caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                return false;
-            }
-        }
-
-        public void Close()
-        {
-            _connection.Close();
-        }
-
-        /// <summary> Lets the user pick a connection file and loads it; false when cancelled or failed. </summary>
-        public bool LoadConnection()
-        {
-            PrepareDialog(LoadDialog);
-            return (LoadDialog.ShowDialog(ParentForm) == DialogResult.OK) && UseFile(LoadDialog.FileName, false);
-        }
-
-        /// <summary> Lets the user pick a file and saves the connection into it; false when cancelled or failed. </summary>
-        public bool SaveConnection()
-        {
-            PrepareDialog(SaveDialog);
-            return (SaveDialog.ShowDialog(ParentForm) == DialogResult.OK) && UseFile(SaveDialog.FileName, true);
-        }
-
-        private void PrepareDialog(FileDialog dialog)
-        {
-            if (!string.IsNullOrEmpty(MostRecentFile))
-            {
-                dialog.InitialDirectory = Path.GetDirectoryName(MostRecentFile);
-                dialog.FileName = Path.GetFileName(MostRecentFile);
-            }
-        }
-
-        private bool UseFile(string path, bool save)
-        {
-            try
-            {
-                using (Stream stream = save ? File.Create(path) : File.OpenRead(path))
-                {
-                    if (save)
-                    {
-                        _connection.Save(stream);
-                    }
-                    else
-                    {
-                        _connection.Load(stream);
-                    }
-                }
-                MostRecentFile = path;
-                return true;
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ParentForm, string.Format("Could not {0} {1}:\r\n{2}", save ? "save" : "load", path, ex.Message),
                                 Caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }

@@ -149,6 +149,12 @@ namespace EnterpriseDT.Net.Ftp.Forms
         /// <summary> Opens a folder: a name in the shown folder, "..", or a full path. </summary>
         protected abstract void OpenFolder(string folder);
 
+        /// <summary> Whether a folder typed into the box can be opened now. </summary>
+        protected virtual bool CanOpenTypedFolder(string folder)
+        {
+            return IsAvailable;
+        }
+
         protected abstract void RenameEntry(string from, string to);
         protected abstract void DeleteEntry(FTPFile entry);
         protected abstract void CreateEntryFolder(string name);
@@ -365,7 +371,7 @@ namespace EnterpriseDT.Net.Ftp.Forms
 
         private void DirectoryTextBox_KeyDown(object sender, KeyEventArgs e)
         {
-            if ((e.KeyCode == Keys.Enter) && IsAvailable && (DirectoryTextBox.Text.Trim().Length > 0))
+            if ((e.KeyCode == Keys.Enter) && (DirectoryTextBox.Text.Trim().Length > 0) && CanOpenTypedFolder(DirectoryTextBox.Text.Trim()))
             {
                 e.SuppressKeyPress = true;
                 OpenFolder(DirectoryTextBox.Text.Trim());

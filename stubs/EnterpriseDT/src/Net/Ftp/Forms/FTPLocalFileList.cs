@@ -57,6 +57,12 @@ namespace EnterpriseDT.Net.Ftp.Forms
             return new DirectoryInfo(CurrentPath).GetFileSystemInfos().Select(FTPFile.FromLocal);
         }
 
+        /// <summary> An existing folder can be typed whether or not the shown one exists. </summary>
+        protected override bool CanOpenTypedFolder(string folder)
+        {
+            return (Connection != null) && (IsAvailable || Directory.Exists(folder));
+        }
+
         protected override void OpenFolder(string folder)
         {
             string path = (folder == "..") ? Directory.GetParent(CurrentPath).FullName : Path.GetFullPath(Path.Combine(CurrentPath, folder));
