@@ -12,20 +12,18 @@ namespace BelsaNex.Stubs.TechPointUnit
     /// <summary>
     /// Plays one TechPoint unit. A plain InitialBroadcast gets a plain InitialBroadcastResponse
     /// carrying a fresh AES key for that client (clients are told apart by address); the
-    /// client's encrypted SimpleMessage Restart and ChangeIpConfig then get
+    /// client's encrypted Restart (a SimpleMessage) and ChangeIpConfig then get
     /// an encrypted TpMsgReply to their MessageID. After an accepted Restart the unit answers
     /// nothing for the configured silence. Everything else is logged and ignored.
     /// </summary>
     public class TpUnit : IDisposable
     {
-        private const int SENT_HASHES_KEPT = 64;
         private const int POLL_MICROSECONDS = 250 * 1000;
 
         private readonly TpUnitSettings _settings;
         private readonly UdpClient _listener;
         private readonly UdpClient _sender;
         private readonly Dictionary<IPAddress, TpAesEncryption_CBC> _clientKeys = new Dictionary<IPAddress, TpAesEncryption_CBC>();
-        private readonly Queue<string> _sentHashes = new Queue<string>();
         private DateTime? _silentUntilUtc;
         private volatile bool _stop;
 
@@ -92,9 +90,6 @@ namespace BelsaNex.Stubs.TechPointUnit
 
         private void OnDatagram(byte[] datagram, IPEndPoint remote)
         {
-            if (_sentHashes.Contains(ComputeHash(datagram)))
-                return; // our own broadcast
-
             if (_silentUntilUtc != null)
             {
                 Program.Log("{0}: ignored, restarting", remote.Address);
@@ -283,10 +278,6 @@ namespace BelsaNex.Stubs.TechPointUnit
         /// </summary>
         private void Send(byte[] packet, IPEndPoint remote)
         {
-            _sentHashes.Enqueue(ComputeHash(packet));
-            if (_sentHashes.Count > SENT_HASHES_KEPT)
-                _sentHashes.Dequeue();
-
             _sender.Send(packet, packet.Length, new IPEndPoint(remote.Address, _settings.Port));
         }
 
@@ -294,14 +285,6 @@ namespace BelsaNex.Stubs.TechPointUnit
         {
             return string.Format("{0} mask {1} gateway {2} MAC {3} DHCP {4}", _settings.Address, _settings.Netmask,
                 _settings.Gateway.Length == 0 ? "-" : _settings.Gateway, _settings.Mac, _settings.IsDhcp ? "on" : "off");
-        }
-
-        private static string ComputeHash(byte[] bytes)
-        {
-            using (var sha1 = new SHA1CryptoServiceProvider())
-            {
-                return Convert.ToBase64String(sha1.ComputeHash(bytes));
-            }
         }
 
         private static string DescribeException(Exception ex)
