@@ -51,6 +51,18 @@ namespace ObroVel
 
 		public void Dispose ()
 		{
+			lock(this)
+			{
+				// Unadvise the sinks still advised and release the connection point
+				if (m_ConnectionPoint != null)
+				{
+					foreach (IAddpEvents_SinkHelper aSink in m_aEventSinkHelpers)
+						m_ConnectionPoint.Unadvise(aSink.m_dwCookie);
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+					m_ConnectionPoint = null;
+					m_aEventSinkHelpers = null;
+				}
+			}
 			GC.SuppressFinalize(this);
 		}
 

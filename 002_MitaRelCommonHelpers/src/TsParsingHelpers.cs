@@ -12,10 +12,13 @@ namespace MitaRel.Common.Helpers
         {
             retVal = default(TEnum);
 
-            bool isDefined = Enum.IsDefined(typeof(TEnum), enumValue);
+            // IsDefined takes the value in the enum's own underlying type (byte, short, long...);
+            // a number that does not fit that type is not defined.
+            object value = Enum.ToObject(typeof(TEnum), enumValue);
+            bool isDefined = Enum.IsDefined(typeof(TEnum), value) && Convert.ToDecimal(value) == enumValue;
             if (isDefined)
             {
-                retVal = (TEnum)Enum.ToObject(typeof(TEnum), enumValue);
+                retVal = (TEnum)value;
             }
             return isDefined;
         }

@@ -31,11 +31,15 @@ namespace MitaRel.Common.Helpers.Monitoring
         }
 
         /// <summary>
-        /// Builds a fresh controller from the stored names. Calling this before Init passes null
-        /// names to the ServiceController constructor.
+        /// Builds a fresh controller from the stored names, releasing the one it replaces. Calling
+        /// this before Init passes null names to the ServiceController constructor.
         /// </summary>
         public void ReInit()
         {
+            if (_serviceController != null)
+            {
+                _serviceController.Dispose();
+            }
             _serviceController = new ServiceController(_serviceName, _machineName);
             _serviceController.Refresh();
         }

@@ -307,12 +307,20 @@ namespace MitaRel.Common.Helpers.Packet
             }
         }
 
+        /// <summary>
+        /// Fills bytes from the stream; a packet that ends before the field does is refused
+        /// rather than read as zeros.
+        /// </summary>
+        void ReadFully(byte[] bytes)
+        {
+            if (_stream.Read(bytes, 0, bytes.Length) < bytes.Length)
+                throw new EndOfStreamException();
+        }
+
         protected byte[] Read(uint count)
         {
             var bytes = new byte[count];
-            // Stream.Read may return fewer bytes than asked; missing bytes stay zero with no
-            // error.
-            _stream.Read(bytes, 0, bytes.Length);
+            ReadFully(bytes);
             ReadAlign((uint)bytes.Length);
             return bytes;
         }
@@ -320,16 +328,18 @@ namespace MitaRel.Common.Helpers.Packet
 
         protected byte ReadByte()
         {
-            // At the end of the stream ReadByte returns -1, which this cast turns into 255.
-            var value = (byte)_stream.ReadByte();
+            // At the end of the stream ReadByte returns -1: the packet is too short.
+            int value = _stream.ReadByte();
+            if (value < 0)
+                throw new EndOfStreamException();
             ReadAlign(sizeof(byte));
-            return value;
+            return (byte)value;
         }
 
         protected UInt16 ReadUInt16()
         {
             var bytes = new byte[sizeof(UInt16)];
-            _stream.Read(bytes, 0, bytes.Length);
+            ReadFully(bytes);
             ReadAlign((uint)bytes.Length);
             return BitConverter.ToUInt16(bytes, 0);
         }
@@ -337,7 +347,7 @@ namespace MitaRel.Common.Helpers.Packet
         protected Int16 ReadInt16()
         {
             var bytes = new byte[sizeof(Int16)];
-            _stream.Read(bytes, 0, bytes.Length);
+            ReadFully(bytes);
             ReadAlign((uint)bytes.Length);
             return BitConverter.ToInt16(bytes, 0);
         }
@@ -345,7 +355,7 @@ namespace MitaRel.Common.Helpers.Packet
         protected UInt32 ReadUInt32()
         {
             var bytes = new byte[sizeof(UInt32)];
-            _stream.Read(bytes, 0, bytes.Length);
+            ReadFully(bytes);
             ReadAlign((uint)bytes.Length);
             return BitConverter.ToUInt32(bytes, 0);
         }
@@ -353,7 +363,7 @@ namespace MitaRel.Common.Helpers.Packet
         protected Int32 ReadInt32()
         {
             var bytes = new byte[sizeof(Int32)];
-            _stream.Read(bytes, 0, bytes.Length);
+            ReadFully(bytes);
             ReadAlign((uint)bytes.Length);
             return BitConverter.ToInt32(bytes, 0);
         }
@@ -361,14 +371,14 @@ namespace MitaRel.Common.Helpers.Packet
         protected Int64 ReadInt64()
         {
             var bytes = new byte[sizeof(Int64)];
-            _stream.Read(bytes, 0, bytes.Length);
+            ReadFully(bytes);
             ReadAlign((uint)bytes.Length);
             return BitConverter.ToInt64(bytes, 0);
         }
         protected UInt64 ReadUInt64()
         {
             byte[] bytes = new byte[sizeof(UInt64)];
-            _stream.Read(bytes, 0, bytes.Length);
+            ReadFully(bytes);
             ReadAlign((uint)bytes.Length);
             return BitConverter.ToUInt64(bytes, 0);
         }

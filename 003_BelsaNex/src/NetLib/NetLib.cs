@@ -9,6 +9,10 @@ namespace NetLib
     /// </summary>
     public abstract class NetLib : INetworking, INetCommander
     {
+        /// <summary>
+        /// How long SendCommand waits for the node's reply, in milliseconds.
+        /// </summary>
+        protected const int RECEIVE_TIME_OUT = 5000;
 
         public abstract void FireError(string error);
         public abstract void FireWarning(string warning);

@@ -53,6 +53,7 @@ namespace NetLib
         public override void Connect() {
             try {
                 client = new TcpClient(ipAddress, port);
+                client.ReceiveTimeout = RECEIVE_TIME_OUT;
                 stream = client.GetStream();
             }
             catch (SocketException e) {

@@ -54,6 +54,7 @@ namespace NetLib
 		{
 			// The UdpClient is bound to one remote host and port, so Send needs no endpoint.
 			server = new UdpClient(ipAddress, port);
+			server.Client.ReceiveTimeout = RECEIVE_TIME_OUT;
 			sender = new IPEndPoint(IPAddress.Any, 0);
 		}
 
@@ -76,8 +77,8 @@ namespace NetLib
 				buffer = Encoding.ASCII.GetBytes(command);
 				server.Send(buffer, buffer.Length);
 				buffer = new byte[1024];
-				// Receive blocks until a datagram arrives and replaces buffer with its exact
-				// bytes, which GetResponse then reads.
+				// Receive waits up to RECEIVE_TIME_OUT for a datagram and replaces buffer with its
+				// exact bytes, which GetResponse then reads; no reply fails the send.
 				buffer = server.Receive(ref sender);
 			}
 			catch (Exception e)
@@ -98,6 +99,7 @@ namespace NetLib
 			byte[] buffer = new byte[1024];
 			string welcome;
 			UdpClient server = new UdpClient("192.168.220.3", 7029);
+			server.Client.ReceiveTimeout = RECEIVE_TIME_OUT;
 			IPEndPoint sender = new IPEndPoint(IPAddress.Any, 0);
 
 			string sendString = "END TEST";
@@ -108,6 +110,7 @@ namespace NetLib
 			Console.WriteLine("Message received from {0}:", sender.ToString());
 			welcome = Encoding.ASCII.GetString(buffer, 0, buffer.Length);
 			Console.WriteLine(welcome);
+			server.Close();
 		}
 	}
 }

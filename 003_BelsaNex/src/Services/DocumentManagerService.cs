@@ -282,25 +282,23 @@ namespace BelsaNex.Services
 			if (document == null)
 				return true;
 			bool cancel = true;
-			// A document whose FileName is null is never asked about and counts as checked.
-			if (document.FileName != null)
+			// A new document, whose FileName is still null, is asked about too; Yes brings up the
+			// Save As dialog for it.
+			if (document.IsModified())
 			{
-				if (document.IsModified())
-				{
-					string text = string.Format("There are unsaved changes in document [{0}].\r\n" +
-									"Save changes?", document.FileName);
-					string caption = Application.ProductName;
-					MessageBoxButtons buttons = MessageBoxButtons.YesNoCancel;
-					MessageBoxIcon icon = MessageBoxIcon.Question;
-					DialogResult result =
-									  MessageBox.Show(null, text, caption, buttons, icon);
-					// Yes continues only if the document was saved; No continues without saving;
-					// Cancel stops the close.
-					if (result == DialogResult.Yes)
-						cancel = Save(document, document.FileName);
-					else if (result == DialogResult.Cancel)
-						cancel = false;
-				}
+				string text = string.Format("There are unsaved changes in document [{0}].\r\n" +
+								"Save changes?", document.FileName ?? "New");
+				string caption = Application.ProductName;
+				MessageBoxButtons buttons = MessageBoxButtons.YesNoCancel;
+				MessageBoxIcon icon = MessageBoxIcon.Question;
+				DialogResult result =
+								  MessageBox.Show(null, text, caption, buttons, icon);
+				// Yes continues only if the document was saved; No continues without saving;
+				// Cancel stops the close.
+				if (result == DialogResult.Yes)
+					cancel = Save(document, document.FileName);
+				else if (result == DialogResult.Cancel)
+					cancel = false;
 			}
 			return cancel;
 		}
@@ -354,9 +352,14 @@ namespace BelsaNex.Services
 			_shellService.ShowLogMessage(EventSeverityLevel.Info, string.Format(
 							"Opening [{0}]..", fileName));
 
-			// The indexer throws KeyNotFoundException when the selected file's extension has no
-			// registered factory.
-			IDocumentFactory documentFactory = _documentFactories[extension];
+			// A file whose extension has no registered factory is reported, not opened.
+			IDocumentFactory documentFactory;
+			if (!_documentFactories.TryGetValue(extension, out documentFactory))
+			{
+				_shellService.ShowLogMessage(EventSeverityLevel.Error, string.Format(
+								"No document type is registered for [{0}].", fileName));
+				return;
+			}
 			IDocument newDocument = null;
 			try
 			{

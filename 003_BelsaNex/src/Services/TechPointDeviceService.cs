@@ -8,6 +8,7 @@ using BelsaNex.TechPoint;
 using BelsaNex.ViewModels;
 using System.Diagnostics;
 using System.Security.Cryptography;
+using MitaRel.Common.Helpers;
 
 namespace BelsaNex.Services
 {
@@ -95,6 +96,8 @@ namespace BelsaNex.Services
                         throw new Exception("Could not start UDP server - already listening?");
                     }
 
+                    // A sender that never sent a whole broadcast response (whose MAC gives the ID) is no unit.
+                    _devices.RemoveAll(a => a.ID == null);
                     FireEvent(EventSeverityLevel.Info, string.Format("Found {0} TechPoint(s)", _devices.Count));
                 }
                 catch (Exception ex)
@@ -192,7 +195,10 @@ namespace BelsaNex.Services
                                     }
                                     catch (Exception ex)
                                     {
-                                        throw new Exception("Error from " + remoteEndPoint.Address, ex);
+                                        // A packet that can't be read is reported and skipped, so the units' replies are
+                                        // still received.
+                                        FireEvent(EventSeverityLevel.Warning, "Error from " + remoteEndPoint.Address + ": " +
+                                            TsExceptionHelpers.GetExceptionMessages(ex));
                                     }
                                 }
                             }

@@ -149,7 +149,9 @@ namespace BelsaNex.ViewModels
 				catch (Exception e)
 				{
 					// Every failure, including a first message that is not a broadcast response,
-					// reaches the caller wrapped in this exception.
+					// reaches the caller wrapped in this exception. The bytes that could not be read
+					// are dropped, so the next datagram starts a new packet.
+					_receivedBytes = null;
 					throw new Exception("While receiving TechPoint message", e);
 				}
 			}

@@ -1242,11 +1242,12 @@ namespace BelsaNex.WinForms
                 return;
 
             // instantiate dialog
-            RebootDevice dialg = new RebootDevice(_currentDevice);
-
-            // show dialog
-            if (dialg.ShowDialog() == DialogResult.Yes)
-                this.OnSearchClick();
+            using (RebootDevice dialg = new RebootDevice(_currentDevice))
+            {
+                // show dialog
+                if (dialg.ShowDialog() == DialogResult.Yes)
+                    this.OnSearchClick();
+            }
         }
 
         private void btnChangeIp_Click(object sender, EventArgs e)
@@ -1255,11 +1256,12 @@ namespace BelsaNex.WinForms
                 return;
 
             // instantiate dialog
-            ConfigIP dialog = new ConfigIP(_currentDevice);
-
-            // show dialog
-            if (dialog.ShowDialog() == DialogResult.Yes)
-                this.OnSearchClick();
+            using (ConfigIP dialog = new ConfigIP(_currentDevice))
+            {
+                // show dialog
+                if (dialog.ShowDialog() == DialogResult.Yes)
+                    this.OnSearchClick();
+            }
         }
 
         private void _btnSetPassword_Click(object sender, EventArgs e)
@@ -1267,8 +1269,8 @@ namespace BelsaNex.WinForms
             if (_currentDevice == null)
                 return;
 
-            SetPassword dialog = new SetPassword(_currentDevice);
-            dialog.ShowDialog();
+            using (SetPassword dialog = new SetPassword(_currentDevice))
+                dialog.ShowDialog();
         }
 
         private void btnFTP_Click(object sender, EventArgs e)
@@ -1289,10 +1291,12 @@ namespace BelsaNex.WinForms
         {
             if (_currentDevice == null) return;
 
-            FirmwareUpload firmwareUpload = new FirmwareUpload(_addpService, _currentDevice.ID);
-            // The dialog closes itself when the device is not found.
-            if (!firmwareUpload.IsDisposed)
-                firmwareUpload.ShowDialog();
+            using (FirmwareUpload firmwareUpload = new FirmwareUpload(_addpService, _currentDevice.ID))
+            {
+                // The dialog closes itself when the device is not found.
+                if (!firmwareUpload.IsDisposed)
+                    firmwareUpload.ShowDialog();
+            }
         }
 
         private void btnTelnet_Click(object sender, EventArgs e)

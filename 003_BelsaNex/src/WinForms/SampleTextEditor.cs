@@ -21,11 +21,14 @@ namespace BelsaNex.WinForms
         protected override void Open(Stream stream)
         {
             byte[] fileContent = new byte[stream.Length];
-            stream.Read(fileContent, 0, fileContent.Length);
+            // Read may return fewer bytes than asked, so it is called until the stream ends.
+            int length = 0, count;
+            while (length < fileContent.Length && (count = stream.Read(fileContent, length, fileContent.Length - length)) > 0)
+                length += count;
             // The whole stream is decoded as UTF-8 in one pass; Open is only called with streams
             // whose Length is known.
             _rtb.Text = new UTF8Encoding().GetString(
-                fileContent, 0, fileContent.Length);
+                fileContent, 0, length);
             IsModified = false;
         }
 

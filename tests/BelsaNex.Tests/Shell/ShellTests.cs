@@ -1,8 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using BelsaNex.Services;
+using BelsaNex.TechPoint;
 using BelsaNex.Tests.Support;
 using BelsaNex.WinForms;
 using Xunit;
@@ -74,7 +79,24 @@ namespace BelsaNex.Tests.Shell
             Ui.Run(() =>
             {
                 Configuration configuration = Shell.MdiChildren.OfType<Configuration>().Single();
-                Ui.Find<Button>(configuration, "btnStartSearch").ContextMenuStrip.Items["_menuItemSearchAll"].PerformClick();
+                // Another PC's search broadcast and a short datagram during the search are no units.
+                byte[] otherSearch = TpPacket.Serialize(new TpMsg_InitialBroadcast("-----BEGIN PUBLIC KEY-----").Serialize_Bytes, null);
+                using (var otherPc = new UdpClient())
+                using (var stranger = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 0)))
+                using (var searching = new CancellationTokenSource())
+                {
+                    Task.Run(() =>
+                    {
+                        while (!searching.IsCancellationRequested)
+                        {
+                            otherPc.Send(otherSearch, otherSearch.Length, new IPEndPoint(IPAddress.Loopback, TechPointDeviceService.BROADCAST_PORT));
+                            stranger.Send(new byte[] { 1, 2, 3 }, 3, new IPEndPoint(IPAddress.Loopback, TechPointDeviceService.BROADCAST_PORT));
+                            Thread.Sleep(10);
+                        }
+                    });
+                    Ui.Find<Button>(configuration, "btnStartSearch").ContextMenuStrip.Items["_menuItemSearchAll"].PerformClick();
+                    searching.Cancel();
+                }
 
                 ListView list = Ui.Find<ListView>(configuration, "listViewDevices");
                 Assert.Equal(new[]
@@ -83,6 +105,9 @@ namespace BelsaNex.Tests.Shell
                     "TechNode 2000|10.77.0.3|00:40:9D:77:00:03|TechNode-1",
                     "TechNode 2000|10.77.0.4|00:40:9D:77:00:04|TechNode-2",
                 }, list.Items.Cast<ListViewItem>().Select(i => string.Join("|", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text))));
+
+                list.Items[0].Selected = true;
+                Assert.Equal("Disabled", Ui.Find<TextBox>(configuration, "tbDeviceDHCPMode").Text);
 
                 list.Items[2].Selected = true;
                 Assert.Equal(new[] { "10.77.0.4", "00:40:9D:77:00:04", "TechNode-2", "10.77.0.254", "10.77.0.254", "255.255.255.0", "1", "HTTPS (secure)", "1033", "Disabled", "2.6.0.1" },
@@ -123,6 +148,24 @@ namespace BelsaNex.Tests.Shell
                     Assert.False(((IDocument)editor).IsModified());
                     Assert.False(Shell.GetUICommand(ShellMenuExtentionSites.Save).CanExecute);
                     editor.Close();
+
+                    // Closing a new document with unsaved changes asks, and Yes saves it as.
+                    Shell.GetUICommand(ShellMenuExtentionSites.New).StripItem.DropDownItems[0].PerformClick();
+                    SampleTextEditor unsaved = NewestEditor();
+                    Ui.Find<RichTextBox>(unsaved, "_rtb").Text = "TechPoint notes";
+                    string unsavedPath = Path.Combine(Path.GetDirectoryName(path), "unsaved.txt");
+                    answerer.FileName = unsavedPath;
+                    ClickMenu(ShellMenuExtentionSites.Close);
+                    Assert.Contains("There are unsaved changes in document [New]", answerer.AllMessages);
+                    Assert.Equal("TechPoint notes", File.ReadAllText(unsavedPath));
+                    unsaved.Close();
+
+                    // A file of no registered type is reported.
+                    string configPath = Path.Combine(Path.GetDirectoryName(path), "unit.cfg");
+                    File.WriteAllText(configPath, "ip=10.77.0.3");
+                    answerer.FileName = configPath;
+                    ClickMenu(ShellMenuExtentionSites.Open);
+                    Assert.Contains("No document type is registered for [" + configPath + "].", Ui.Find<TextBox>(Shell, "_tbLog").Text);
 
                     // The factory is found whatever the extension's case.
                     string upperCasePath = Path.Combine(Path.GetDirectoryName(path), "NOTES.TXT");

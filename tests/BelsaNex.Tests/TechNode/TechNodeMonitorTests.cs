@@ -90,6 +90,15 @@ namespace BelsaNex.Tests.TechNode
 
             var tcpError = Assert.Throws<Exception>(() => new TechNodeMonitor(TechNodeMonitor.enNetInterface.TCP, "127.0.0.1", ClosedPort()));
             Assert.StartsWith("<TcpLib.Connect>", tcpError.Message);
+
+            // A node that takes the command and never replies.
+            using (var node = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                var silent = new TechNodeMonitor(TechNodeMonitor.enNetInterface.UDP, "127.0.0.1", ((IPEndPoint)node.Client.LocalEndPoint).Port);
+                Task send = Task.Run(() => silent.SendCommand("END TEST"));
+                Assert.Same(send, Task.WhenAny(send, Task.Delay(20000)).Result);
+                Assert.StartsWith("<UdpLib.SendCommand>", send.Exception.InnerException.Message);
+            }
         }
     }
 }

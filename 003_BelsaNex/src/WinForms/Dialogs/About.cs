@@ -69,6 +69,7 @@ namespace BelsaNex.WinForms.Dialogs
             this.llMitarel.TabIndex = 2;
             this.llMitarel.TabStop = true;
             this.llMitarel.Text = "http://www.vendor.example";
+            this.llMitarel.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.llMitarel_LinkClicked);
             // 
             // _lblProductAndVersion
             // 
@@ -122,6 +123,18 @@ namespace BelsaNex.WinForms.Dialogs
             this.Text = String.Format("About {0}", Application.ProductName);
             this._lblProductAndVersion.Text = String.Format("{0}, version {1}", Application.ProductName, Application.ProductVersion);
             this._lblCopyRight.Text = GetAssemblyCopyright();
+        }
+
+        /// <summary>
+        /// Opens the web address in the default browser; a failure to start one is shown.
+        /// </summary>
+        private void llMitarel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e) {
+            try {
+                System.Diagnostics.Process.Start(llMitarel.Text);
+            }
+            catch (Exception ex) {
+                MessageBox.Show(ex.Message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
         }
 
         /// <summary>

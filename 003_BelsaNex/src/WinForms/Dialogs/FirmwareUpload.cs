@@ -983,7 +983,6 @@ namespace BelsaNex.WinForms.Dialogs
             var backWorkerResult = new BackgroudWorkerResult();
             e.Result = backWorkerResult;
 
-            Ping ping = null;
             while (true) {
                 if (backgroundWorder.CancellationPending) {
                     e.Cancel = true;
@@ -1006,14 +1005,13 @@ namespace BelsaNex.WinForms.Dialogs
                     }
                 }
                 if (pingNeeded) {
-                    if (ping == null) {
-                        ping = new Ping();
-                    }
-                    try {
-                        var reply = ping.Send(_deviceIP, PING_REPLY_TIME_OUT);
-                        replyReceived = (reply.Status == IPStatus.Success);
-                    }
-                    catch {
+                    using (Ping ping = new Ping()) {
+                        try {
+                            var reply = ping.Send(_deviceIP, PING_REPLY_TIME_OUT);
+                            replyReceived = (reply.Status == IPStatus.Success);
+                        }
+                        catch {
+                        }
                     }
                 }
 
@@ -1140,6 +1138,7 @@ namespace BelsaNex.WinForms.Dialogs
             Ping pingSender = new Ping();
 
             pingSender.PingCompleted += new PingCompletedEventHandler((sender, e) => {
+                pingSender.Dispose();
                 bool success = (e.Reply != null && e.Reply.Status == IPStatus.Success);
                 String str = String.Format("Ping {0} {1}.", ip, (success ? "succeeded" : "failed"));
                 this.Invoke(new dlgSimple(() => {
@@ -1153,6 +1152,7 @@ namespace BelsaNex.WinForms.Dialogs
                 pingSender.SendAsync(ip, PING_REPLY_TIME_OUT, null);
             }
             catch {
+                pingSender.Dispose();
             }
         }
 
@@ -1163,23 +1163,26 @@ namespace BelsaNex.WinForms.Dialogs
         public static void CreateDialog(IAddpService addpService, string deviceId, String imageLocalPath, 
                                         MemoryStream connSettingsStream)
         {
-            var instance = new FirmwareUpload(addpService, deviceId);
-            // The dialog closes itself when the device is not found.
-            if (instance.IsDisposed)
-                return;
-            instance.MoveOperationStage_ExternalFtpConstruction(imageLocalPath, connSettingsStream);
-            instance.ShowDialog();
+            using (var instance = new FirmwareUpload(addpService, deviceId)) {
+                // The dialog closes itself when the device is not found.
+                if (instance.IsDisposed)
+                    return;
+                instance.MoveOperationStage_ExternalFtpConstruction(imageLocalPath, connSettingsStream);
+                instance.ShowDialog();
+            }
         }
         public static void CreateDialog(String imageLocalPath, MemoryStream connSettingsStream)
         {
-            var instance = new FirmwareUpload();
-            instance.MoveOperationStage_ExternalFtpConstruction(imageLocalPath, connSettingsStream);
-            instance.ShowDialog();
+            using (var instance = new FirmwareUpload()) {
+                instance.MoveOperationStage_ExternalFtpConstruction(imageLocalPath, connSettingsStream);
+                instance.ShowDialog();
+            }
         }
         public static void CreateDialog()
         {
-            var instance = new FirmwareUpload();
-            instance.ShowDialog();
+            using (var instance = new FirmwareUpload()) {
+                instance.ShowDialog();
+            }
         }
         public static bool IsUploadedFileDeviceImage(FTPFileTransferEventArgs e)
         {
