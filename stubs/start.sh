@@ -16,7 +16,7 @@ if [ -n "$missing" ]; then
         mono-complete xvfb xauth gcc libc6-dev iproute2 iputils-ping procps \
         python3-pyftpdlib python3-openssl python3-paramiko putty
 fi
-[ -f 003_BelsaNex/bin/Debug/net48/BelsaNex.exe ] && [ -f stubs/techpoint-unit/bin/Debug/net48/TechPointUnit.exe ] \
+[ -f BelsaNex/bin/Debug/net48/BelsaNex.exe ] && [ -f stubs/techpoint-unit/bin/Debug/net48/TechPointUnit.exe ] \
     || dotnet build BelsaNex.sln -nologo -v q
 mkdir -p build/addp
 [ -f build/addp/libole32.so ] || gcc -shared -fPIC -O2 -o build/addp/libole32.so stubs/addp/addp_com.c
@@ -31,5 +31,5 @@ if [ -z "${DISPLAY:-}" ]; then
 fi
 ip netns exec belsa-pc env DISPLAY="$DISPLAY" LD_LIBRARY_PATH="$root/build/addp" \
     ADDP_STUB_DATA="$root/stubs/addp/units.txt" PATH="$root/stubs:$PATH" \
-    mono 003_BelsaNex/bin/Debug/net48/BelsaNex.exe >"$BELSA_LAB_DIR/belsanex.log" 2>&1 &
+    mono BelsaNex/bin/Debug/net48/BelsaNex.exe >"$BELSA_LAB_DIR/belsanex.log" 2>&1 &
 echo "BelsaNex started (log: $BELSA_LAB_DIR/belsanex.log); stop with: bash stubs/stop.sh"
