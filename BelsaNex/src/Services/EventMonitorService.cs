@@ -15,12 +15,12 @@ namespace BelsaNex.Services
 		#region IEventMonitorService Members
 		void IEventMonitorService.RegisterEventSource(IEventSource eventSource)
 		{
-			eventSource.OnEvent += new dlgEventMessage(_addpService_OnEvent);
+			eventSource.OnEvent += new dlgEventMessage(_eventSource_OnEvent);
 		}
 
 		void IEventMonitorService.UnRegisterEventSource(IEventSource eventSource)
 		{
-			eventSource.OnEvent -= new dlgEventMessage(_addpService_OnEvent);
+			eventSource.OnEvent -= new dlgEventMessage(_eventSource_OnEvent);
 		}
 		#endregion
 
@@ -45,7 +45,7 @@ namespace BelsaNex.Services
 			return true;
 		}
 
-		private void _addpService_OnEvent(EventSeverityLevel level, string msg, object sender)
+		private void _eventSource_OnEvent(EventSeverityLevel level, string msg, object sender)
 		{
 			if (!IsShellServiceReady())
 				return;

@@ -44,7 +44,7 @@ namespace BelsaNex.WinForms
         private Label label11;
         private Label label20;
         private Label label19;
-        private Label labelxxx;
+        private Label labelSubnetMask;
         private Panel panel2;
         private Button btnWebConfig;
         private ListView listViewDevices;
@@ -180,7 +180,7 @@ namespace BelsaNex.WinForms
             this.label11 = new Label();
             this.label20 = new Label();
             this.label19 = new Label();
-            this.labelxxx = new Label();
+            this.labelSubnetMask = new Label();
             this.panel2 = new Panel();
             this.label2 = new Label();
             this.labelStatus = new Label();
@@ -396,7 +396,7 @@ namespace BelsaNex.WinForms
             this.panelDeviceInfo.Controls.Add(this.label11);
             this.panelDeviceInfo.Controls.Add(this.label20);
             this.panelDeviceInfo.Controls.Add(this.label19);
-            this.panelDeviceInfo.Controls.Add(this.labelxxx);
+            this.panelDeviceInfo.Controls.Add(this.labelSubnetMask);
             this.panelDeviceInfo.Dock = DockStyle.Left;
             this.panelDeviceInfo.Location = new Point(10, 56);
             this.panelDeviceInfo.Name = "panelDeviceInfo";
@@ -764,17 +764,17 @@ namespace BelsaNex.WinForms
             this.label19.Text = "Advisory";
             this.label19.TextAlign = ContentAlignment.MiddleRight;
             // 
-            // labelxxx
+            // labelSubnetMask
             // 
-            this.labelxxx.BackColor = SystemColors.Info;
-            this.labelxxx.BorderStyle = BorderStyle.Fixed3D;
-            this.labelxxx.ForeColor = SystemColors.ControlText;
-            this.labelxxx.Location = new Point(6, 155);
-            this.labelxxx.Name = "labelxxx";
-            this.labelxxx.Size = new Size(100, 20);
-            this.labelxxx.TabIndex = 7;
-            this.labelxxx.Text = "Subnet Mask";
-            this.labelxxx.TextAlign = ContentAlignment.MiddleRight;
+            this.labelSubnetMask.BackColor = SystemColors.Info;
+            this.labelSubnetMask.BorderStyle = BorderStyle.Fixed3D;
+            this.labelSubnetMask.ForeColor = SystemColors.ControlText;
+            this.labelSubnetMask.Location = new Point(6, 155);
+            this.labelSubnetMask.Name = "labelSubnetMask";
+            this.labelSubnetMask.Size = new Size(100, 20);
+            this.labelSubnetMask.TabIndex = 7;
+            this.labelSubnetMask.Text = "Subnet Mask";
+            this.labelSubnetMask.TextAlign = ContentAlignment.MiddleRight;
             // 
             // panel2
             // 
@@ -1242,10 +1242,10 @@ namespace BelsaNex.WinForms
                 return;
 
             // instantiate dialog
-            using (RebootDevice dialg = new RebootDevice(_currentDevice))
+            using (RebootDevice dialog = new RebootDevice(_currentDevice))
             {
                 // show dialog
-                if (dialg.ShowDialog() == DialogResult.Yes)
+                if (dialog.ShowDialog() == DialogResult.Yes)
                     this.OnSearchClick();
             }
         }

@@ -8,8 +8,6 @@ using BelsaNex.Services;
 using BelsaNex.ViewModels;
 using BelsaNex.WinForms.Dialogs;
 
-using FileProperties = EnterpriseDT.Net.Ftp.Forms.FTPConnectionProperties;
-
 namespace BelsaNex.WinForms
 {
     /// <summary> FTP Client form. </summary>
@@ -104,7 +102,7 @@ namespace BelsaNex.WinForms
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            EnterpriseDT.Net.Ftp.Forms.FTPConnectionProperties fileProperties1 = new EnterpriseDT.Net.Ftp.Forms.FTPConnectionProperties();
+            EnterpriseDT.Net.Ftp.Forms.FTPConnectionProperties ftpConnectionProperties1 = new EnterpriseDT.Net.Ftp.Forms.FTPConnectionProperties();
             this._exFTPConnection = new EnterpriseDT.Net.Ftp.SecureFTPConnection(this.components);
             this._ftpRemoteFileList = new EnterpriseDT.Net.Ftp.Forms.FTPRemoteFileList();
             this._ftpLocalFileList = new EnterpriseDT.Net.Ftp.Forms.FTPLocalFileList();
@@ -522,12 +520,12 @@ namespace BelsaNex.WinForms
             this._ftpConnectionEditor.LineColor = System.Drawing.SystemColors.ScrollBar;
             this._ftpConnectionEditor.Location = new System.Drawing.Point(0, 0);
             this._ftpConnectionEditor.Name = "_ftpConnectionEditor";
-            this._ftpConnectionEditor.Properties = fileProperties1;
+            this._ftpConnectionEditor.Properties = ftpConnectionProperties1;
             this._ftpConnectionEditor.Size = new System.Drawing.Size(125, 215);
             this._ftpConnectionEditor.TabIndex = 0;
             this._ftpConnectionEditor.ViewBackColor = System.Drawing.SystemColors.Window;
             this._ftpConnectionEditor.ViewForeColor = System.Drawing.SystemColors.WindowText;
-            this._ftpConnectionEditor.Properties = new FileProperties(false);
+            this._ftpConnectionEditor.Properties = new FTPConnectionProperties(false);
             this._ftpConnectionEditor.Properties.AddCategory("Connection", "Connection", true);
             this._ftpConnectionEditor.Properties.AddProperty("Connection", "Protocol", "Protocol", "File transfer protocol to use.", true, 0);
             this._ftpConnectionEditor.Properties.AddProperty("Connection", "UserName", "User Name", "User-name of account on the server.", true, 3);
