@@ -28,7 +28,7 @@ namespace BelsaNex.TechPoint
         /// The total wire size is the 7-byte header plus the content. For example, a declared size
         /// of 100 gives a 107-byte packet.
         /// </summary>
-        public Int32 PacketSize { get { return (7 + ContentDeclaredSize); } }
+        public Int32 PacketSize { get { return (TpPacket.HEADER_SIZE + ContentDeclaredSize); } }
 
         /// <summary>
         /// Peeks into data to see if the packet is encrpyted
@@ -58,7 +58,7 @@ namespace BelsaNex.TechPoint
             this.IsEncrypted = false;
 
             //Less than 7 bytes won't have a good header
-            if (data == null || data.Length < 7)
+            if (data == null || data.Length < TpPacket.HEADER_SIZE)
             {
                 return;
             }
@@ -91,7 +91,7 @@ namespace BelsaNex.TechPoint
             //Check to see if we have received a complete packet.
             //THIS IS VERY IMPORTANT; if we don't have a complete
             //packet then more needs to be collected...
-            this.IsPacketComplete = data.Length >= (7 + this.ContentDeclaredSize);
+            this.IsPacketComplete = data.Length >= (TpPacket.HEADER_SIZE + this.ContentDeclaredSize);
 
             if (this.IsPacketComplete == false)
             {
@@ -103,7 +103,7 @@ namespace BelsaNex.TechPoint
             //so its safe to calc the CRC and compare.
             UInt16 msgCrc = BitConverter.ToUInt16(data, 1);
             // The CRC covers only the content after the 7-byte header, never the header itself.
-            UInt16 calcCrc = TpPacket.CalcCRC(data, 7, this.ContentDeclaredSize);
+            UInt16 calcCrc = TpPacket.CalcCRC(data, TpPacket.HEADER_SIZE, this.ContentDeclaredSize);
 
             if (msgCrc != calcCrc)
             {

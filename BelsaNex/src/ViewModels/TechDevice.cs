@@ -237,8 +237,7 @@ namespace BelsaNex.ViewModels
         /// </summary>
         private AddpCOMWrapperClass GetAddpComWrapper()
         {
-            AddpCOMWrapperClass addp = _addpService.AddpComWrapper; ;
-            return addp;
+            return _addpService.AddpComWrapper;
         }
 
         internal void GetMacAddress()

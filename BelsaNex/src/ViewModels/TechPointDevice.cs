@@ -96,7 +96,7 @@ namespace BelsaNex.ViewModels
 					//build a whole message from the integrated data
 					var msgBytes = TpPacket.Deserialize(
 										integratedData,
-										_initialPacketReceived ? (MitaRel.Common.Helpers.Encryption.ITsEncryptionService)_encryptionService : null,
+										_initialPacketReceived ? _encryptionService : null,
 										_initialPacketReceived
 									);
 

@@ -1047,7 +1047,7 @@ namespace BelsaNex.WinForms
         /// <summary>   Updates the form mode. </summary>
         private void UpdateFormMode()
         {
-            _isDeviceUsed = (_deviceID != null && !(_exFTPConnection.ServerAddress != _deviceIP));
+            _isDeviceUsed = (_deviceID != null && _exFTPConnection.ServerAddress == _deviceIP);
         }
 
         /// <summary>   Saves the device ftp credentials. </summary>
@@ -1142,7 +1142,7 @@ namespace BelsaNex.WinForms
             }
             else
             {
-                _scLog.Panel1Collapsed = (showCommandLog ? false : showEvenLog);
+                _scLog.Panel1Collapsed = (!showCommandLog && showEvenLog);
                 _scLog.Panel2Collapsed = (showCommandLog && !showEvenLog);
 
                 _pnlLog.Visible = true;
@@ -1219,8 +1219,6 @@ namespace BelsaNex.WinForms
         /// <param name="e">        Ftp file transfer event information. </param>
         private void _exFTPConnection_Uploading( object sender, FTPFileTransferEventArgs e )
         {
-            dlgSimple simpleDelegate = null;
-
             if (FirmwareUpload.IsUploadedFileDeviceImage(e))
             {
                 if (!_isDeviceUsed)
@@ -1238,24 +1236,21 @@ namespace BelsaNex.WinForms
 
                 e.Cancel = true;
 
-                if (simpleDelegate == null)
+                dlgSimple simpleDelegate = delegate
                 {
-                    simpleDelegate = delegate
-                    {
-                        _exFTPConnection.Close();
-                        MemoryStream ms = new MemoryStream();
-                        _exFTPConnection.Save(ms);
+                    _exFTPConnection.Close();
+                    MemoryStream ms = new MemoryStream();
+                    _exFTPConnection.Save(ms);
 
-                        if (_isDeviceUsed)
-                        {
-                            FirmwareUpload.CreateDialog(_addpService, _deviceID, e.LocalPath, ms);
-                        }
-                        else
-                        {
-                            FirmwareUpload.CreateDialog(e.LocalPath, ms);
-                        }
-                    };
-                }
+                    if (_isDeviceUsed)
+                    {
+                        FirmwareUpload.CreateDialog(_addpService, _deviceID, e.LocalPath, ms);
+                    }
+                    else
+                    {
+                        FirmwareUpload.CreateDialog(e.LocalPath, ms);
+                    }
+                };
 
                 // Since this requires blocking dialog, invoke it
                 this.BeginInvoke(simpleDelegate);
@@ -1301,7 +1296,7 @@ namespace BelsaNex.WinForms
         {
             bool useSecureConnection = _cbSecureConnection.Checked;
             bool isSecureProtocol =  FTPCommon.IsSecureProtocol(_exFTPConnection.Protocol);
-            if (!(useSecureConnection) && isSecureProtocol != false)
+            if (!useSecureConnection && isSecureProtocol)
             {
                 // Set default value for unsecure connection
                 _exFTPConnection.Protocol = FileTransferProtocol.FTP;
@@ -1320,7 +1315,7 @@ namespace BelsaNex.WinForms
                 {
                     _exFTPConnection.ServerValidation = GlobalSettings.FTP_GetDefaultSecureServerValidation();
                 }
-                else if (!(validate))
+                else if (!validate)
                 {
                     if (!is_none_secure_validation)
                     {
@@ -1339,7 +1334,7 @@ namespace BelsaNex.WinForms
             UpdateConnectionSecuritySettings();
             GUI_EnableConnectionSettings();
 
-            if (!(_cbSecureConnection.Checked) && _cbValidateServerCert.Checked)
+            if (!_cbSecureConnection.Checked && _cbValidateServerCert.Checked)
             {
                 _cbValidateServerCert.Checked = false;
             }

@@ -98,8 +98,7 @@ namespace MitaRel.Common.Helpers.Packet
         {
             // Returns the padding still needed after a field of this size; with alignment 4, a
             // 3-byte field gives 1, a 1-byte field gives 3 and a 4-byte field gives 0.
-            var b = (_byteAlignement - size % _byteAlignement) % _byteAlignement;
-            return b;
+            return (_byteAlignement - size % _byteAlignement) % _byteAlignement;
         }
 
         /// <summary>

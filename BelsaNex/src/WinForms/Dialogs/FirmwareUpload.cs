@@ -670,7 +670,7 @@ namespace BelsaNex.WinForms.Dialogs
                             _tbImagePath.Enabled =
                             _lblImagePath.Enabled = imageSelectControlsEnabled;
             _tbIPAddress.Enabled = 
-                            _lblIPAddress.Enabled = (_useDeviceAPI ? false : imageSelectControlsEnabled);
+                            _lblIPAddress.Enabled = (!_useDeviceAPI && imageSelectControlsEnabled);
             _btnPing.Enabled = (imageSelectControlsEnabled && (_tbIPAddress.Text.Length > 0));
             _tbUsername.Enabled = 
                             _lblUsername.Enabled =
@@ -711,7 +711,7 @@ namespace BelsaNex.WinForms.Dialogs
             bool secureConnectionWanted = _cbSecureConnection.Checked;
             bool secureConnectionInplace = FTPCommon.IsSecureProtocol(_exFTPConnection.Protocol);
 
-            if (!secureConnectionWanted && (secureConnectionInplace != false)) {
+            if (!secureConnectionWanted && secureConnectionInplace) {
                 _exFTPConnection.Protocol = FileTransferProtocol.FTP;
             }
             else if (secureConnectionWanted) {
